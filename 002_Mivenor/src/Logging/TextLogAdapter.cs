@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Mivenor.Common;
+using Mivenor.Extensions;
+using Mivenor.Xml;
+
+namespace Mivenor.Logging
+{
+    /// <summary>
+    /// Writes error rows to text files; every setting is read from the loaded XML configuration
+    /// first and falls back to the field defaults.
+    /// </summary>
+    public class TextLogAdapter : ILogAdapter
+    {
+        private Severities _errorLevel = Severities.Moderate;
+        /// <summary>
+        /// Kilobytes, since Index divides the file length by 1024 before comparing; 5120 is about 5
+        /// MB.
+        /// </summary>
+        private long _sizeLimit = 5120;
+        private string _fileName = "errorLog";
+        private int _lastindex = 0;
+        private string _path = "";
+        private string _delimiter = ", ";
+        private string _extension = "log";
+
+        private bool _columnHeaders = false;
+        /// <summary>
+        /// Order must match the errorRow array built in LogError, because the two are paired by
+        /// position.
+        /// </summary>
+        private List<string> _includeFields = new List<string>()
+                                                  {
+                                                      "severity",
+                                                      "machine",
+                                                      "user",
+                                                      "application",
+                                                      "assembly",
+                                                      "className",
+                                                      "method",
+                                                      "errorMessage",
+                                                      "exceptionText"
+                                                  };
+        /// <summary>
+        /// A placeholder element with no children, so every setting lookup returns null and the
+        /// defaults apply until LoadConfiguration runs.
+        /// </summary>
+        private XElement _configuration = new XElement("empty");
+
+        private string Delimiter
+        {
+            get
+            {
+                return _configuration.GetChildElementValue("delimiter") ?? _delimiter;
+            }
+        }
+
+        public Severities ErrorLevel
+        { 
+            get
+            {
+                // Enum.Parse throws if the configured errorLevel is not a Severities name or
+                // number.
+                return
+                    (Severities) Enum.Parse(typeof (Severities),
+                                            _configuration.GetChildElementValue("errorLevel") ??
+                                            _errorLevel.ToString());
+            }
+            set
+            {
+                _errorLevel = value;
+            }
+        }
+
+        private string Extension
+        {
+            get
+            {
+                return _configuration.GetChildElementValue("extension") ?? _extension;
+            }
+        }
+
+        private string FileName
+        {
+            get
+            {
+                return _configuration.GetChildElementValue("fileName") ?? _fileName;
+            }
+        }
+
+        /// <summary>
+        /// A fieldList element replaces the default list entirely; an empty fieldList means no
+        /// fields are written.
+        /// </summary>
+        private List<string> IncludeFields
+        {
+            get
+            {
+                var configElement = _configuration.Element("fieldList");
+                return configElement == null
+                           ? _includeFields
+                           : configElement.Elements().Select(e => e.Value).ToList();
+            }
+        }
+
+        private long SizeLimit
+        {
+            get
+            {
+                var configValue = _configuration.GetChildElementValue("sizeLimit");
+                // long.Parse throws on a non-numeric sizeLimit value.
+                return configValue == null ? _sizeLimit : long.Parse(configValue);
+            }
+        }
+
+        private string Path
+        {
+            get
+            {
+                return _configuration.GetChildElementValue("path") ?? _path;
+            }
+        }
+
+        /// <summary>
+        /// Suffix for the next file name; it is recomputed from the directory listing on every
+        /// write.
+        /// </summary>
+        private int Index
+        {
+            get
+            {
+                var directory = new DirectoryInfo(Path);
+                // The pattern has no underscore, so other files that begin with FileName and share
+                // the extension are counted too.
+                var listings = directory.GetFiles(string.Format("{0}*.{1}", FileName, Extension), SearchOption.TopDirectoryOnly);
+
+                if (listings.Length == 0)
+                    return 0;
+
+                // Integer division truncates, so a 5,120.9 KB file counts as 5,120 and is not yet
+                // over the limit.
+                long fileSize = listings.Last().Length / 1024;
+
+                // With three files and the last one over the limit the result is 4; otherwise it
+                // stays 3. The order of GetFiles is what decides which file is "last".
+                return fileSize > SizeLimit ? listings.Count() + 1 : listings.Count();
+
+            }
+        }
+
+        public void LogError(string machineName, string user, string application, string assembly, string className, string method, Severities severity, string exceptionText, string errorMessage, params string[] messageParameters)
+        {
+            var errorRow = new[]
+                               {
+                                   severity.ToString(),
+                                   machineName,
+                                   user,
+                                   application,
+                                   assembly,
+                                   className,
+                                   method,
+                                   string.Format(errorMessage, messageParameters),
+                                   exceptionText
+                               };
+
+            // Pairs each default field name with its value by position; the configured
+            // IncludeFields only filters these pairs, so names outside the defaults never match.
+            var errorDictionary = _includeFields.Zip(errorRow);
+
+            // This StreamWriter constructor overwrites the target file rather than appending to
+            // it.
+            using (StreamWriter sw = new StreamWriter(System.IO.Path.Combine(Path, string.Format("{0}_{1}.{2}", FileName, Index, Extension))))
+            {
+                sw.Write(DelimitedBuilder.Construct(errorDictionary.Where(kvp => IncludeFields.Contains(kvp.Key))
+                                                        .Select(kvp => kvp.Value).ToList(), Delimiter));
+            }
+
+        }
+
+        /// <summary>
+        /// Always returns true, even when the directory cannot be created.
+        /// </summary>
+        public bool LoadConfiguration(XElement xml)
+        {
+            _configuration = xml;
+
+            // Path falls back to the empty string when not configured, and Directory.Exists
+            // returns false for it.
+            if(!Directory.Exists(Path))
+            {
+                try
+                {
+                    Directory.CreateDirectory(Path);
+                }
+                catch (Exception ex)
+                {
+                    // Failures are only written to the console; a later write to the missing
+                    // directory will throw.
+                    Console.WriteLine(ex);
+                }
+            }
+
+            return true;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Mivenor.Relational.Mapping
+{
+    /// <summary>
+    /// Undefined is the default value.
+    /// </summary>
+    public enum SourceMapType
+    {
+        Undefined,
+        Parent,
+        Child,
+        ManyToMany,
+    }
+}

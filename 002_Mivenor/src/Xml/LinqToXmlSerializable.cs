@@ -1,0 +1,39 @@
+using System.Xml.Schema;
+using System.Xml.Serialization;
+using System.Xml;
+using System.Xml.Linq;
+
+namespace Mivenor.Xml
+{
+    public abstract class LinqToXmlSerializable : IXmlSerializable, ILinqToXml
+    {
+        public abstract XElement GetXElementRepresentation();
+
+        public abstract object ParseXElement(XElement element);
+
+        #region IXmlSerializable
+
+        /// <summary>
+        /// No schema is offered; the shape is defined only by the derived class's XElement form.
+        /// </summary>
+        public XmlSchema GetSchema()
+        {
+            return null;
+        }
+
+        public void ReadXml(XmlReader reader)
+        {
+            // The reader is consumed into one element; the parsed object returned by ParseXElement
+            // is discarded, so it must fill this instance.
+            ParseXElement(XElement.Load(reader));
+        }
+
+        public void WriteXml(XmlWriter writer)
+        {
+            // Written raw, so the element string is emitted as is without the writer escaping or
+            // checking it.
+            writer.WriteRaw(GetXElementRepresentation().ToString());
+        }
+        #endregion
+    }
+}
