@@ -8,6 +8,8 @@ namespace Ninject.Integration.AjaxPro
     /// </summary>
     public abstract class AjaxPageBase : PageBase
     {
+        private HttpContext _context;
+
         /// <summary>
         /// Returns <see langword="true"/> if this is an out of band processing.
         /// </summary>
