@@ -24,5 +24,22 @@ namespace Ninject.Integration.AjaxPro.Tests
             Assert.Same(context, page.CurrentContext);
             Assert.Same(context, page.ActivatedContext);
         }
+
+        [Fact]
+        public void WithoutInitializeContextThePageUsesItsOwnContext()
+        {
+            var own = new HttpContext(new HttpRequest("page.aspx", "http://localhost/page.aspx", ""), new HttpResponse(new StringWriter()));
+            var page = new TestPage();
+            HttpContext.Current = own;
+            try
+            {
+                Assert.False(page.IsAjaxCall);
+                Assert.Same(own, page.CurrentContext);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
     }
 }

@@ -214,28 +214,24 @@ namespace Mivenor.Common
             return number;
         }
 
-        /// <summary>
-        /// CompareTo returns a positive value when its argument is the larger, so a &lt; b holds
-        /// when a.CompareTo(b) &gt; 0.
-        /// </summary>
         public static bool operator <(Number number1, Number number2)
-        {
-            return number1.CompareTo(number2) > 0;
-        }
-
-        public static bool operator >(Number number1, Number number2)
         {
             return number1.CompareTo(number2) < 0;
         }
 
+        public static bool operator >(Number number1, Number number2)
+        {
+            return number1.CompareTo(number2) > 0;
+        }
+
         public static bool operator <=(Number number1, Number number2)
         {
-            return number1.CompareTo(number2) >= 0;
+            return number1.CompareTo(number2) <= 0;
         }
 
         public static bool operator >=(Number number1, Number number2)
         {
-            return number1.CompareTo(number2) <= 0;
+            return number1.CompareTo(number2) >= 0;
         }
         #endregion
 
@@ -1133,20 +1129,17 @@ namespace Mivenor.Common
             switch (number.ActiveType.Name)
             {
                 case "Int16":
-                    // Arguments are ordered (other, this), so the result is positive when this
-                    // instance is the smaller. The relational operators are written against that
-                    // sign and must change together with it.
-                    return System.Collections.Generic.Comparer<short>.Default.Compare((short)number, (short)this);
+                    return System.Collections.Generic.Comparer<short>.Default.Compare((short)this, (short)number);
                 case "Int32":
-                    return System.Collections.Generic.Comparer<int>.Default.Compare((int)number, (int)this);
+                    return System.Collections.Generic.Comparer<int>.Default.Compare((int)this, (int)number);
                 case "Int64":
-                    return System.Collections.Generic.Comparer<long>.Default.Compare((long)number, (long)this);
+                    return System.Collections.Generic.Comparer<long>.Default.Compare((long)this, (long)number);
                 case "Single":
-                    return System.Collections.Generic.Comparer<float>.Default.Compare((float)number, (float)this);
+                    return System.Collections.Generic.Comparer<float>.Default.Compare((float)this, (float)number);
                 case "Double":
-                    return System.Collections.Generic.Comparer<double>.Default.Compare((double)number, (double)this);
+                    return System.Collections.Generic.Comparer<double>.Default.Compare((double)this, (double)number);
                 case "Decimal":
-                    return System.Collections.Generic.Comparer<decimal>.Default.Compare((decimal)number, (decimal)this);
+                    return System.Collections.Generic.Comparer<decimal>.Default.Compare((decimal)this, (decimal)number);
                 // An argument of an unrecognised type, whose active type is object, compares as
                 // equal to anything.
                 default:

@@ -146,7 +146,7 @@ namespace Mivenor.Data
             var query = string.Format("IF {0}\r\n BEGIN\r\n{1}\r\n END",visitor.Translate(block.Criteria), visitor.Translate(block.ActionIfTrue));
             if (block.ActionIfFalse != null)
             {
-                query += string.Format("ELSE\r\n BEGIN\r\n{0}\r\n END", visitor.Translate(block.ActionIfFalse));
+                query += string.Format("\r\n ELSE\r\n BEGIN\r\n{0}\r\n END", visitor.Translate(block.ActionIfFalse));
             }
             return query;
         }
@@ -244,10 +244,10 @@ namespace Mivenor.Data
             if (list.Count > 0)
             {
                 // The separator is chosen from the first item only. Statements, qualifiers, nested
-                // lists, criteria and variable assignments are joined with spaces, while anything
+                // lists, criteria and variable declarations or assignments are joined with spaces, while anything
                 // else, such as columns or values, is joined with commas.
                 if (list.First() is ITableAction || list.First() is IQueryQualifier || list.First() is QueryList ||
-                    list.First() is SearchCriteria || (list.First() is Variable && (list.First() as Variable).Value != null))
+                    list.First() is SearchCriteria || (list.First() is Variable && ((list.First() as Variable).Value != null || (list.First() as Variable).VariableType != null)))
                     builder = new DelimitedBuilder(" ");
                 list.ForEach(i => builder.Append(visitor.Translate(i)));
             }
@@ -308,7 +308,7 @@ namespace Mivenor.Data
             criteria.Criteria.ForEach(c => builder.Append(visitor.Translate(c)));
 			builder.Append(")");
 
-			return builder.ToString();
+			return visitor.PrefixCriterion(criteria, builder.ToString());
 		}
 
 		protected static string ProcessDelete(IQueryObject queryObject, MSSQL9Visitor visitor)
@@ -331,7 +331,7 @@ namespace Mivenor.Data
 			// is ignored.
 			if (insert.SelectQuery != null)
 			{
-				if (insert.ColumnList != null)
+				if (insert.ColumnList?.Count > 0)
 					return string.Format ("\r\nINSERT {0} ({1}) {2}\r\n {3}",
                        visitor.Translate(insert.Table),
 					   visitor.Translate(insert.ColumnList),
@@ -342,7 +342,7 @@ namespace Mivenor.Data
                     output,
 					visitor.Translate(insert.SelectQuery));
 			}
-		    if ( insert.ColumnList != null )
+		    if ( insert.ColumnList?.Count > 0 )
                 return string.Format("\r\nINSERT INTO {0} ({1}) {2}\r\n Values({3})",
 					visitor.Translate(insert.Table),
 					visitor.Translate(insert.ColumnList),
@@ -370,8 +370,9 @@ namespace Mivenor.Data
 			var builder = new DelimitedBuilder(" ");
 			var select = q as Select;
 			var page = v.GetPage(select);
+			var alias = select.Alias;
 			// An aliased select is parenthesised so it can be used as a derived table or subquery.
-			if ( select.Alias != "" ) builder.Append("(");
+			if ( alias != "" ) builder.Append("(");
 			if ( page != null )
 			{
 				// The page is rebuilt into an outer select over a numbered derived table, so the
@@ -398,7 +399,7 @@ namespace Mivenor.Data
 
 				builder.Append(v.Translate(select.Qualifiers));
 			}
-			if ( select.Alias != "" ) builder.AppendFormat(") {0}", select.Alias);
+			if ( alias != "" ) builder.AppendFormat(") {0}", alias);
 
 			return builder.ToString();
 		}
@@ -560,9 +561,9 @@ namespace Mivenor.Data
         #region Database Visitor Implementation
         
 		/// <summary>
-		/// Processes a <see cref="ICriterion"/> as a string, prefixing it with AND/OR when necessary.
+		/// Processes a criterion or clause as a string, prefixing it with AND/OR when necessary.
 		/// </summary>
-		protected string PrefixCriterion(ICriterion criterion, string representation)
+		protected string PrefixCriterion(IClause criterion, string representation)
 		{
 			// The first criterion in a list is expected to carry None so it gets no leading AND or
 			// OR.

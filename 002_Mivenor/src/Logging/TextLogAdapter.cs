@@ -23,7 +23,7 @@ namespace Mivenor.Logging
         private long _sizeLimit = 5120;
         private string _fileName = "errorLog";
         private int _lastindex = 0;
-        private string _path = "";
+        private string _path = ".";
         private string _delimiter = ", ";
         private string _extension = "log";
 
@@ -140,19 +140,18 @@ namespace Mivenor.Logging
                 if (listings.Length == 0)
                     return 0;
 
-                // Integer division truncates, so a 5,120.9 KB file counts as 5,120 and is not yet
-                // over the limit.
-                long fileSize = listings.Last().Length / 1024;
-
-                // With three files and the last one over the limit the result is 4; otherwise it
-                // stays 3. The order of GetFiles is what decides which file is "last".
-                return fileSize > SizeLimit ? listings.Count() + 1 : listings.Count();
+                // Writes go on into the newest file, the one with the highest index, until it is over the limit
+                // (in whole kilobytes); then a new file is started.
+                var last = new FileInfo(System.IO.Path.Combine(Path, string.Format("{0}_{1}.{2}", FileName, listings.Length - 1, Extension)));
+                return last.Exists && last.Length / 1024 > SizeLimit ? listings.Length : listings.Length - 1;
 
             }
         }
 
         public void LogError(string machineName, string user, string application, string assembly, string className, string method, Severities severity, string exceptionText, string errorMessage, params string[] messageParameters)
         {
+            if (severity < ErrorLevel) return;
+
             var errorRow = new[]
                                {
                                    severity.ToString(),
@@ -170,11 +169,9 @@ namespace Mivenor.Logging
             // IncludeFields only filters these pairs, so names outside the defaults never match.
             var errorDictionary = _includeFields.Zip(errorRow);
 
-            // This StreamWriter constructor overwrites the target file rather than appending to
-            // it.
-            using (StreamWriter sw = new StreamWriter(System.IO.Path.Combine(Path, string.Format("{0}_{1}.{2}", FileName, Index, Extension))))
+            using (StreamWriter sw = new StreamWriter(System.IO.Path.Combine(Path, string.Format("{0}_{1}.{2}", FileName, Index, Extension)), true))
             {
-                sw.Write(DelimitedBuilder.Construct(errorDictionary.Where(kvp => IncludeFields.Contains(kvp.Key))
+                sw.WriteLine(DelimitedBuilder.Construct(errorDictionary.Where(kvp => IncludeFields.Contains(kvp.Key))
                                                         .Select(kvp => kvp.Value).ToList(), Delimiter));
             }
 
@@ -187,8 +184,7 @@ namespace Mivenor.Logging
         {
             _configuration = xml;
 
-            // Path falls back to the empty string when not configured, and Directory.Exists
-            // returns false for it.
+            // Path falls back to the current directory when not configured.
             if(!Directory.Exists(Path))
             {
                 try

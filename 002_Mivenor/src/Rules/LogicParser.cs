@@ -64,12 +64,11 @@ namespace Mivenor.Rules
                 Match m = reg.Match(Expression);
                 while (m.Success)
                 {
-                    // Bracket groups are solved as truth-valued comparisons with no list lookup,
-                    // so the list operators only combine names outside brackets.
+                    // Each bracket group is replaced by the name of the list it combines to.
                     if (m.Groups[3].Value.Length > 0)
-                        Expression = Expression.Replace(m.Value, m.Groups[1].Value + Solve(m.Groups[2].Value) + m.Groups[3].Value);
+                        Expression = Expression.Replace(m.Value, m.Groups[1].Value + Solve(m.Groups[2].Value, listCollection) + m.Groups[3].Value);
                     else
-                        Expression = Expression.Replace(m.Value, m.Groups[1].Value + Solve(m.Groups[2].Value));
+                        Expression = Expression.Replace(m.Value, m.Groups[1].Value + Solve(m.Groups[2].Value, listCollection));
                     m = reg.Match(Expression);
                 }
                 // The final name indexes the Hashtable; a name it lacks gives null, AddRange
@@ -100,9 +99,9 @@ namespace Mivenor.Rules
                 while (m.Success)
                 {
                     if (m.Groups[3].Value.Length > 0)
-                        Expression = Expression.Replace(m.Value, m.Groups[1].Value + Solve(m.Groups[2].Value) + m.Groups[3].Value);
+                        Expression = Expression.Replace(m.Value, m.Groups[1].Value + Solve(m.Groups[2].Value, listCollection) + m.Groups[3].Value);
                     else
-                        Expression = Expression.Replace(m.Value, m.Groups[1].Value + Solve(m.Groups[2].Value));
+                        Expression = Expression.Replace(m.Value, m.Groups[1].Value + Solve(m.Groups[2].Value, listCollection));
                     m = reg.Match(Expression);
                 }
                 // A name the dictionary lacks throws KeyNotFoundException, which the catch turns
@@ -262,10 +261,6 @@ namespace Mivenor.Rules
             reg = new Regex(@"([^\=\<\>\!\+\|]+)([\=\<\>\!]+)([^\=\<\>\!\+\|]+)");
             m = reg.Match(SubExpression);
             string val;
-            // Text with no comparison at all, including a bare "True", evaluates to "False".
-            if (!m.Success)
-                return "False";
-
             while (m.Success)
             {
                 val = "";

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using System.Xml;
@@ -5,6 +6,7 @@ using System.Xml.Linq;
 
 namespace Mivenor.Xml
 {
+    [System.Serializable]
     public abstract class LinqToXmlSerializable : IXmlSerializable, ILinqToXml
     {
         public abstract XElement GetXElementRepresentation();
@@ -23,9 +25,9 @@ namespace Mivenor.Xml
 
         public void ReadXml(XmlReader reader)
         {
-            // The reader is consumed into one element; the parsed object returned by ParseXElement
-            // is discarded, so it must fill this instance.
-            ParseXElement(XElement.Load(reader));
+            // The reader is consumed into the serializer's element, whose first child is the one WriteXml wrote;
+            // the parsed object returned by ParseXElement is discarded, so it must fill this instance.
+            ParseXElement(XElement.Load(reader).Elements().First());
         }
 
         public void WriteXml(XmlWriter writer)

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Xml.Linq;
 using Mivenor.Xml;
-using Mivenor.Reflection;
 
 namespace Mivenor.Data.Query
 {
@@ -50,7 +49,7 @@ namespace Mivenor.Data.Query
         public override XElement GetXElementRepresentation()
         {
             return new XElement(
-                "assignedColumn",
+                "assignmentColumn",
                 new XAttribute("name", _name),
                 new XAttribute("alias", _alias),
                 new XAttribute("owner", _owner),
@@ -70,7 +69,7 @@ namespace Mivenor.Data.Query
             _name = element.GetAttributeValue("name") ?? "";
             _alias = element.GetAttributeValue("alias") ?? "";
             _owner = element.GetAttributeValue("owner") ?? "";
-            _value = QueryDeserializer.DeserializeAmbiguousChild<IQueryValue>(element);
+            _value = QueryDeserializer.DeserializeAmbiguousChild<IQueryObject>(element.Elements().First());
             return this;
         }
         #endregion

@@ -1,5 +1,4 @@
 using System;
-using Mivenor.Reflection;
 using Mivenor.Xml;
 
 namespace Mivenor.Data.Query

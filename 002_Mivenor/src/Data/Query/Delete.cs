@@ -54,11 +54,11 @@ namespace Mivenor.Data.Query
             var qualifiers = element.Element("qualifiers");
             var output = element.Element("output");
             // Each section is optional. A missing element leaves that member null, and a present
-            // one uses its first descendant.
+            // one uses its first descendant (the output element is parsed itself).
             _table = table != null ? QueryDeserializer.DeserializeAmbiguousChild<Table>(table.Descendants().First()) : null;
             _columns = columns != null ? QueryDeserializer.DeserializeAmbiguousChild<QueryList>(columns.Descendants().First()) : null;
             _qualifiers = qualifiers != null ? QueryDeserializer.DeserializeAmbiguousChild<QueryList>(qualifiers.Descendants().First()) : null;
-            _output = output != null ? QueryDeserializer.DeserializeAmbiguousChild<Output>(output.Descendants().First()) : null;
+            _output = output != null ? QueryDeserializer.DeserializeAmbiguousChild<Output>(output) : null;
             return this;
         }
         #endregion

@@ -47,6 +47,8 @@ namespace Mivenor.Data.Query
         #endregion
 
         #region Constructors
+        internal Output() { }
+
         public Output(QueryList columnList, Table table)
         {
             _table = table;

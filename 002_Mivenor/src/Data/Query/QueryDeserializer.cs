@@ -55,6 +55,7 @@ namespace Mivenor.Data.Query
 			{ "notEqual", x => new NotEqual().ParseXElement(x) as IQueryObject },
 
             // More other elements
+			{ "output", x => new Output().ParseXElement(x) as IQueryObject },
 			{ "order", x => new Order().ParseXElement(x) as IQueryObject },
 			{ "orderColumn", x => new OrderColumn().ParseXElement(x) as IQueryObject },
 			{ "page", x => new Page().ParseXElement(x) as IQueryObject },
@@ -65,6 +66,10 @@ namespace Mivenor.Data.Query
 			// More operation elements
             { "select", x => new Select().ParseXElement(x) as IQueryObject },
 			{ "table", x => new Table().ParseXElement(x) as IQueryObject },
+			{ "top", x => new Top().ParseXElement(x) as IQueryObject },
+			{ "ifBlock", x => new IfBlock().ParseXElement(x) as IQueryObject },
+			{ "raiseError", x => new RaiseError().ParseXElement(x) as IQueryObject },
+			{ "variable", x => new Variable().ParseXElement(x) as IQueryObject },
 			{ "tableVariable", x => new TableVariable().ParseXElement(x) as IQueryObject },
 			{ "update", x => new Update().ParseXElement(x) as IQueryObject },
 

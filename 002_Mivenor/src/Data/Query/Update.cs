@@ -75,11 +75,11 @@ namespace Mivenor.Data.Query
             var qualifiers = element.Element("qualifiers");
             var output = element.Element("output");
             // Each optional section falls back to null when missing. When present, its first
-            // descendant is parsed.
+            // descendant is parsed, except output, which is parsed itself.
             _table = table != null ? QueryDeserializer.DeserializeAmbiguousChild<Table>(table.Descendants().First()) : null;
             _columns = columns != null ? QueryDeserializer.DeserializeAmbiguousChild<QueryList>(columns.Descendants().First()) : null;
             _qualifiers = qualifiers != null ? QueryDeserializer.DeserializeAmbiguousChild<QueryList>(qualifiers.Descendants().First()) : null;
-            _output = output != null ? QueryDeserializer.DeserializeAmbiguousChild<Output>(output.Descendants().First()) : null;
+            _output = output != null ? QueryDeserializer.DeserializeAmbiguousChild<Output>(output) : null;
             return this;
         }
 

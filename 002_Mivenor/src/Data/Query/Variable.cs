@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml.Linq;
 using Mivenor.Xml;
 
@@ -21,12 +22,19 @@ namespace Mivenor.Data.Query
         }
         public XElement GetXElementRepresentation()
         {
-            throw new NotImplementedException();
+            return new XElement("variable", new XAttribute("name", _name),
+                                _type != null ? new XAttribute("type", _type.AssemblyQualifiedName) : null,
+                                _value != null ? _value.GetXElementRepresentation() : null);
         }
 
         public object ParseXElement(XElement element)
         {
-            throw new NotImplementedException();
+            var type = element.GetAttributeValue("type");
+            var value = element.Elements().FirstOrDefault();
+            _name = element.GetAttributeValue("name") ?? "";
+            _type = type != null ? Type.GetType(type) : null;
+            _value = value != null ? QueryDeserializer.DeserializeAmbiguousChild<IQueryObject>(value) : null;
+            return this;
         }
         
         /// <summary>

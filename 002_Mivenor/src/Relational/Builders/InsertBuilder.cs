@@ -4,7 +4,6 @@ using Mivenor.Common.Reflection;
 using Mivenor.Data;
 using Mivenor.Data.Query;
 using Mivenor.Data.Try;
-using Mivenor.Relational.Mapping.Attribute;
 using Mivenor.Relational.Mapping.Index;
 using Mivenor.Relational.Mapping.Interface;
 using Mivenor.Relational.Repository;
@@ -77,7 +76,7 @@ namespace Mivenor.Relational.Builders
         {
             // The variable assignments are placed before the insert so the key variables exist
             // when the values refer to them.
-            return _keyManager.GetVariableAssignments(TargetType, SourceMap, Persistable) +
+            return _keyManager.GetVariableAssignments(TargetType, SourceMap, Parent) +
                    Insert.Query(Table.From(SourceMap.SourceName), InsertColumns, InsertValues).Outputs(OutputClause);
         }
 

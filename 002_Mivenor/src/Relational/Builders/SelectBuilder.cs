@@ -40,9 +40,16 @@ namespace Mivenor.Relational.Builders
         }
 
         private string _tableSuffix = "";
+
+        /// <summary>
+        /// Criteria the select visitor adds, ANDed with the instruction's own.
+        /// </summary>
+        public List<IClause> Constraints { get; private set; }
+
         public SelectBuilder(IRepositoryMapIndex maps, Type type, string suffix, ILoadInstruction instruction)
         {
             _repositoryMapIndex = maps;
+            Constraints = new List<IClause>();
             _tableSuffix = suffix;
             TargetType = type;
             Instruction = instruction;
@@ -84,10 +91,10 @@ namespace Mivenor.Relational.Builders
             {
                 if (_assignments == null)
                 {
-                    // Named properties restrict the columns, but primary keys always stay in. With
-                    // no properties named, every selectable column is kept. Link-table columns are
-                    // always appended. This sequence is re-evaluated on each use.
-                    _assignments = Map.Sources.Values.Where(s => s.CanSelect).SelectMany(s => s.Assignments).Where(a => TypeInstruction.Properties.Count != 0 ? TypeInstruction.Properties.Contains(a.Target.Field) || a.Source.PrimaryKey : true).Concat(AdditionalAssignments);
+                    // After LoadOnly the named properties restrict the columns, but primary keys
+                    // always stay in. On a complete load every selectable column is kept.
+                    // Link-table columns are always appended. This sequence is re-evaluated on each use.
+                    _assignments = Map.Sources.Values.Where(s => s.CanSelect).SelectMany(s => s.Assignments).Where(a => !TypeInstruction.CompleteLoad ? TypeInstruction.Properties.Contains(a.Target.Field) || a.Source.PrimaryKey : true).Concat(AdditionalAssignments);
                 }
 
                 return _assignments;
@@ -118,7 +125,10 @@ namespace Mivenor.Relational.Builders
                     // Paging is added only when both index and size are above zero, so a page
                     // index of zero leaves the query unpaged.
                     if (TypeInstruction.PageIndex > 0 && TypeInstruction.PageSize > 0) _selectIntoHolding.Qualifiers.Add(Page.PageSize(TypeInstruction.PageSize).PageIndex(TypeInstruction.PageIndex));
-                    if (TypeInstruction.Criteria != null && TypeInstruction.Criteria.Count > 0) _selectIntoHolding.Qualifiers.Add(new Where(TypeInstruction.Criteria));
+                    var criteria = new SearchCriteria();
+                    if (TypeInstruction.Criteria != null) criteria.AddRange(TypeInstruction.Criteria);
+                    Constraints.ForEach(c => criteria.And(new CriteriaClause(c)));
+                    if (criteria.Count > 0) _selectIntoHolding.Qualifiers.Add(new Where(criteria));
                     if (TypeInstruction.OrderClause != null && TypeInstruction.OrderClause.ColumnList.Count > 0) _selectIntoHolding.Qualifiers.Add(TypeInstruction.OrderClause);
                 }
 
@@ -237,8 +247,9 @@ namespace Mivenor.Relational.Builders
         {
             get
             {
-                // Column types come from the target member each assignment writes to.
-                _holdingTable = _holdingTable ?? new TableVariable(Table.Variable(GetOwnedBy()), Assignments.Select(a => SchemaColumn.Column(a.Source.Field).OwnedBy(GetOwnedBy(a)).Type(Reflector.GetMemberType(TargetType, a.Target.Field))).ToQueryList());
+                // Column types come from the target member each assignment writes to; a link-table
+                // column's target names a member of the relative type, whose name is its entity.
+                _holdingTable = _holdingTable ?? new TableVariable(Table.Variable(GetOwnedBy()), Assignments.Select(a => SchemaColumn.Column(a.Source.Field).OwnedBy(GetOwnedBy(a)).Type(Reflector.GetMemberType(System.Type.GetType(a.Target.Entity) ?? TargetType, a.Target.Field))).ToQueryList());
                 return _holdingTable;
             }
         }

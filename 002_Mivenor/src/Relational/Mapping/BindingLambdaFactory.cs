@@ -86,7 +86,7 @@ namespace Mivenor.Relational.Mapping
         }
 
 
-        static MemberAssignment GetBindingExpressionForAssignment<T>(ParameterExpression parameterExpression,
+        static System.Linq.Expressions.MemberAssignment GetBindingExpressionForAssignment<T>(ParameterExpression parameterExpression,
                                                                      IAssignment assignment)
         {
             var targetType = typeof(T);
@@ -106,7 +106,7 @@ namespace Mivenor.Relational.Mapping
             return Reflector.GetPropertyBindExpression(targetType, assignment.Target.Field, conversionLambda);
         }
 
-        static MemberAssignment GetBindingExpressionForContributors<T>(ParameterExpression parameterExpression, Expression mapExpression)
+        static System.Linq.Expressions.MemberAssignment GetBindingExpressionForContributors<T>(ParameterExpression parameterExpression, Expression mapExpression)
         {
             var targetType = typeof (T);
 
@@ -117,7 +117,7 @@ namespace Mivenor.Relational.Mapping
             return Reflector.GetPropertyBindExpression(targetType, "Loaded", loadedExpression);
         }
 
-        static MemberAssignment GetChildBindingExpression<T>(string property, IRecord record, string source,
+        static System.Linq.Expressions.MemberAssignment GetChildBindingExpression<T>(string property, IRecord record, string source,
                                                                     ParameterExpression parameter) where T : new()
         {
             var targetType = typeof(T);

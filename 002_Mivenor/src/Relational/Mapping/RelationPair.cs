@@ -34,8 +34,8 @@ namespace Mivenor.Relational.Mapping
 
         public object ParseXElement(XElement element)
         {
-            // Any element name other than parentAssignment reads back as Target.
-            this.PairType = element.Name == "parentAssignment" ? RelationPairType.Subject : RelationPairType.Target;
+            // Any element name other than parentAssignment reads back as Relative.
+            this.PairType = element.Name == "parentAssignment" ? RelationPairType.Subject : RelationPairType.Relative;
             this.Target = element.GetAttributeValue("target");
             this.Source = element.GetAttributeValue("source");
             return this;

@@ -16,7 +16,7 @@ namespace Mivenor.Relational.Provider
 
         public static implicit operator List<T>(StatefulList<T> source)
         {
-            return (object) source as List<T>;
+            return source == null ? null : new List<T>(source);
         }
 
         public StatefulList()

@@ -7,7 +7,7 @@ namespace Mivenor.Relational.Record
     /// <summary>
     /// Records with a cursor.
     /// </summary>
-    public interface IRecordCollection : IList<IRecord>, IDisposable
+    public interface IRecordCollection : IList<IRecord>, IEnumerator<IRecord>, IDisposable
     {
         IRecord CreateRecord();
         /// <summary>

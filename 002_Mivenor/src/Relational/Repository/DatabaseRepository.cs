@@ -197,6 +197,7 @@ namespace Mivenor.Relational.Repository
         /// </summary>
         public override int Persist<T>(T instance)
         {
+            UnitOfWork.EnforceConcurrency = EnforceConcurrency;
             UnitOfWork.Persist(instance, true);
             // As with Delete, persistence is handed to the unit of work and the returned count is
             // always 0.
@@ -228,7 +229,9 @@ namespace Mivenor.Relational.Repository
 
             // A one-to-many link is looked up from either side, so it may be declared on the
             // subject's map or on the target's.
-            var manyToOneRelationship = subjectMap.GetRelationshipForType<OneToManyRelationship>(targetType) ?? targetMap.GetRelationshipForType<OneToManyRelationship>(subjectType);
+            var manyToOneRelationship = subjectMap.GetRelationshipForType<OneToManyRelationship>(targetType);
+            var inverse = manyToOneRelationship == null;
+            manyToOneRelationship = manyToOneRelationship ?? targetMap.GetRelationshipForType<OneToManyRelationship>(subjectType);
 
             ManyToManyRelationship manyToManyRelationship = null;
             // Many-to-many is only tried when no one-to-many link exists, and only on the
@@ -249,7 +252,7 @@ namespace Mivenor.Relational.Repository
             if (manyToMany)
                 GetManyToManyFilter(subjectMap, targetMap, manyToManyRelationship, subject, instruction);
             else
-                GetOneToManyFilter(subjectMap, targetMap, manyToOneRelationship, subject, instruction);
+                GetOneToManyFilter(subjectMap, targetMap, manyToOneRelationship, subject, instruction, inverse);
 
             return manyToMany;
         }
@@ -259,6 +262,7 @@ namespace Mivenor.Relational.Repository
             var container = relationship.Container;
 
             var clauses = new List<IClause>();
+            var joinClauses = new List<IClause>();
             // SubjectPairs and RelativePairs are read by the same index, so the container must
             // hold them in matching order and count.
             for (var index = 0; index < container.SubjectPairs.Count; index++)
@@ -269,40 +273,39 @@ namespace Mivenor.Relational.Repository
                 var valueMap = map.GetRoot();
                 var idValueMap = relativeMap.GetRoot();
 
-                var joinAssignment = relativeMap.GetAssignmentByTargetField(idValueMap.SourceName, subjectPairs.Target);
-                var valueAssignment = map.GetAssignmentByTargetField(valueMap.SourceName, relativePairs.Target);
+                var joinAssignment = relativeMap.GetAssignmentByTargetField(idValueMap.SourceName, relativePairs.Target);
+                var valueAssignment = map.GetAssignmentByTargetField(valueMap.SourceName, subjectPairs.Target);
 
-                // Joins the link table to the target's table on the target key column so the
+                // Joins the link table to the target's table on the target key columns so the
                 // filter below can test link-table columns.
-                var join = Table.InnerJoin(container.ContainerName).On(
-                    Criterion.Column(joinAssignment.Source.Field, joinAssignment.Source.Entity).EqualTo(
-                        Column.Named(relativePairs.Source).OwnedBy(container.ContainerName)));
+                joinClauses.Add(Criterion.Column(joinAssignment.Source.Field, joinAssignment.Source.Entity).EqualTo(
+                        Column.Named(relativePairs.Source).OwnedBy(container.ContainerName)).And());
 
                 // The subject's current field value is read and embedded as a literal, so the
                 // filter reflects the subject at call time.
                 var clause = Criterion.Column(subjectPairs.Source, container.ContainerName)
                     .EqualTo(new Literal(subject.Read(valueAssignment.Target.Field))).And();
 
-                instruction
-                    .JoinTable(idValueMap.SourceName, join);
-
                 clauses.Add(clause);
             }
+
+            instruction.JoinTable(relativeMap.GetRoot().SourceName, Table.InnerJoin(container.ContainerName).On(new CriteriaClause(joinClauses)));
 
             var filter = new CriteriaClause(clauses);
             instruction.Where(instruction.Criteria.Count > 0 ? instruction.Criteria & filter : filter);
         }
 
-        protected void GetOneToManyFilter<S, T>(IBindingMap subjectMap, IBindingMap relativeMap, OneToManyRelationship oneToManyRelationship, S subject, LoadInstruction<T> instruction)
+        protected void GetOneToManyFilter<S, T>(IBindingMap subjectMap, IBindingMap relativeMap, OneToManyRelationship oneToManyRelationship, S subject, LoadInstruction<T> instruction, bool inverse)
         {
-            // Each constraint maps a subject field (Key) to a target field (Value); all pairs are
+            // Each constraint maps a field of the map that declares it (Key) to a relative field
+            // (Value), so the sides swap when it was declared on the target's map; all pairs are
             // ANDed, so composite foreign keys work.
             var constraintClause = new CriteriaClause(oneToManyRelationship.Constraints.Select(c =>
             {
                 // FirstOrDefault means a constraint naming an unmapped field gives null and fails
                 // on the member access below.
-                var valueAssignment = subjectMap.GetAssignmentsByTargetField(c.Key).FirstOrDefault();
-                var idValueMap = relativeMap.GetAssignmentsByTargetField(c.Value).FirstOrDefault();
+                var valueAssignment = subjectMap.GetAssignmentsByTargetField(inverse ? c.Value : c.Key).FirstOrDefault();
+                var idValueMap = relativeMap.GetAssignmentsByTargetField(inverse ? c.Key : c.Value).FirstOrDefault();
                 return Criterion.Column(idValueMap.Source.Field, idValueMap.Source.Entity).EqualTo(new Literal(subject.Read(valueAssignment.Target.Field))).And();
             }).Cast<IClause>().ToList());
 
@@ -463,6 +466,7 @@ namespace Mivenor.Relational.Repository
 
             // Reset UnitOfWork
             UnitOfWork = CreateImmediateUnitOfWork();
+            InTransaction = false;
         }
 
         public void BeginTransaction()
@@ -484,6 +488,7 @@ namespace Mivenor.Relational.Repository
 
             // Reset UnitOfWork
             UnitOfWork = CreateImmediateUnitOfWork();
+            InTransaction = false;
         }
 
         private IUnitOfWork CreateImmediateUnitOfWork()

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Data.SqlClient;
 using System.Data;
 using Mivenor.Data.Query;
-using Mivenor.Common.Domain.Attributes;
 
 namespace Mivenor.Relational.Repository
 {
@@ -76,8 +75,8 @@ namespace Mivenor.Relational.Repository
 
         public LoadInstruction<T> JoinTable(string table, Table joinSpecification)
         {
-            // Dictionary.Add throws if the same table name is joined twice.
-            _joins.Add(table, joinSpecification);
+            // A second join for the same table name replaces the first.
+            _joins[table] = joinSpecification;
             return this;
         }
 

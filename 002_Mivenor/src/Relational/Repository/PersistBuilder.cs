@@ -6,10 +6,8 @@ using Mivenor.Common.Reflection;
 using Mivenor.Data;
 using Mivenor.Data.Query;
 using Mivenor.Relational.Builders;
-using Mivenor.Relational.Mapping.Attribute;
 using Mivenor.Relational.Mapping.Index;
 using Mivenor.Relational.Mapping.Interface;
-using Assignment=Mivenor.Relational.Mapping.Attribute.Assignment;
 using Mivenor.Common;
 
 namespace Mivenor.Relational.Repository
@@ -164,7 +162,7 @@ namespace Mivenor.Relational.Repository
             TargetType = target.InstanceType;
             Parent = parent;
             // Without a parent, ParentType falls back to object instead of null.
-            ParentType = parent == null ? typeof(object) : parent.GetType();
+            ParentType = parent == null ? typeof(object) : parent.InstanceType;
             _keyManager = keyManager;
         }
     }

@@ -11,7 +11,6 @@ using Mivenor.Common;
 using Mivenor.Common.Reflection;
 using Mivenor.Extensions;
 using Mivenor.Relational.Common;
-using Mivenor.Relational.Discriminators;
 using Mivenor.Relational.Mapping;
 using Mivenor.Relational.Mapping.Index;
 using Mivenor.Relational.Mapping.Interface;
@@ -32,7 +31,7 @@ namespace Mivenor.Relational.Repository
         /// Keyed by the visited type together with the row, so one row visited as two different
         /// types yields two separate instances, while revisiting the same pair is skipped.
         /// </summary>
-        protected Dictionary<Tuple<Type, IRecord>, Object> _instanceDictionary = new Dictionary<Tuple<Type, IRecord>, object>();
+        protected Dictionary<Mivenor.Common.Tuple<Type, IRecord>, Object> _instanceDictionary = new Dictionary<Mivenor.Common.Tuple<Type, IRecord>, object>();
         protected List<Type> _subjectsProcessed = new List<Type>();
 
         protected DynamicAccessorCache _dynamicAccessor = new DynamicAccessorCache();
@@ -67,7 +66,7 @@ namespace Mivenor.Relational.Repository
                 // Only root instances are returned: entries keyed by exactly typeof(T). Instances
                 // stored under a relative type are reached through the populated child properties,
                 // not through this list.
-                return _instanceDictionary.Where(p => p.Key.Value1.Equals(typeof(T))).Select(p => p.Value).Cast<T>();
+                return _instanceDictionary.Where(p => p.Key.Value1.Equals(typeof(T))).Select(p => p.Value).Distinct().Cast<T>();
             }
         }
 
@@ -85,25 +84,34 @@ namespace Mivenor.Relational.Repository
         protected void Visit(Type type, String suffix)
         {
             IBindingMap map = RepositoryMapIndex.GetMap(type);
-            if (SourceDataSet.Tables[type.Name + suffix] == null) return;
+            if (SourceDataSet.Tables[type.Name + suffix] == null || SourceDataSet.Tables[type.Name + suffix].Rows.Count == 0) return;
             DataRecordCollection records = GetRecordCollection(type, suffix);
             // Assignments are taken from the first row and reused for every row, so all rows of
-            // one table must share the same column layout. An existing table with no rows fails
-            // here.
+            // one table must share the same column layout.
             IEnumerable<IAssignment> assignments = map.GetSuppliedAssignments(records[0]);
+            List<IAssignment> keys = assignments.Where(a => a.Source.PrimaryKey).ToList();
+            Dictionary<String, Object> loaded = new Dictionary<String, Object>();
             records.ForEach(r =>
             {
+                // Rows repeated by a many-to-many join share the instance made for their key.
+                String key = keys.Count == 0 ? null : String.Join("|", keys.Select(a => r[a.Source]));
+                if (key != null && loaded.ContainsKey(key))
+                {
+                    _instanceDictionary[Mivenor.Common.Tuple.Create<Type, IRecord>(type, r)] = loaded[key];
+                    return;
+                }
                 object instance = map.Discriminator != null ? CreateNewInstance(map.Discriminator.GetAppropriateType(r)) : CreateNewInstance(type);
                 // A discriminator may pick a type outside the visited hierarchy; such rows are
                 // dropped and never enter the dictionary.
                 if (instance.GetType().Equals(type) || Reflector.InheritsFrom(instance.GetType(), type) || Reflector.HasBaseTypeOf(instance.GetType(), type))
                 {
-                    if (!_instanceDictionary.ContainsKey(Tuple.Create<Type, IRecord>(type, r)))
+                    if (!_instanceDictionary.ContainsKey(Mivenor.Common.Tuple.Create<Type, IRecord>(type, r)))
                     {
                         // Field values are written before the instance is registered and before
                         // PostBinding, while Deserializing is still true from CreateNewInstance.
                         assignments.Where(a => !a.IsConstructorArgument).ForEach(a => _dynamicAccessor.Write(instance, a.Target.Field, r[a.Source]));
-                        _instanceDictionary.Add(Tuple.Create<Type, IRecord>(type, r), instance);
+                        _instanceDictionary.Add(Mivenor.Common.Tuple.Create<Type, IRecord>(type, r), instance);
+                        if (key != null) loaded[key] = instance;
 
                         // Constructor-argument assignments are only grouped and ordered by
                         // argument index here; the resulting values and types are not applied to
@@ -166,10 +174,10 @@ namespace Mivenor.Relational.Repository
                                     // the table was named when this type was reached through a
                                     // property.
                                     string childFieldName = String.Format("{0}.{1}", relatedAssignment.Source.Entity + suffix, relatedAssignment.Source.Field);
-                                    return set.Tables[parentType].Columns[childFieldName];
+                                    return set.Tables[parentType + suffix].Columns[childFieldName];
                                 };
 
-                            DataTable parentTable = set.Tables[parentType];
+                            DataTable parentTable = set.Tables[parentType + suffix];
                             // The child table is named after the child type plus the navigating
                             // property, for example "Line" + "Lines" gives "LineLines". If it is
                             // absent, the relationship and its subtree are skipped.
@@ -227,7 +235,7 @@ namespace Mivenor.Relational.Repository
                                                                         .GetAssignmentsByTargetField(pair.Target)
                                                                         .FirstOrDefault();
                                     string childFieldName = String.Format("{0}.{1}", relatedAssignment.Source.Entity + suffix, relatedAssignment.Source.Field);
-                                    return set.Tables[parentType].Columns[childFieldName];
+                                    return set.Tables[parentType + suffix].Columns[childFieldName];
                                 };
 
                             Func<RelationPair, DataColumn> getChildColumn =
@@ -243,7 +251,7 @@ namespace Mivenor.Relational.Repository
                                     return set.Tables[childType + relationship.RelativeProperty].Columns[childFieldName];
                                 };
 
-                            DataTable parentTable = set.Tables[parentType];
+                            DataTable parentTable = set.Tables[parentType + suffix];
                             DataTable childTable = set.Tables[childType + relationship.RelativeProperty];
 
                             String relationName = createRelationName(parentType, childType, relationship.RelativeProperty);
@@ -266,7 +274,7 @@ namespace Mivenor.Relational.Repository
         protected void BuildRelationships()
         {
             _instanceDictionary.Where(p => p.Key.Value1.Equals(typeof(T)))
-                               .ForEach(i => PopulateChildProperties(i.Value, i.Key.Value2, new List<Type> { }));
+                               .ForEach(i => PopulateChildProperties(i.Value, i.Key.Value1, i.Key.Value2, new List<Type> { }));
             return;
         }
 
@@ -287,17 +295,17 @@ namespace Mivenor.Relational.Repository
             {
                 var tuples = relatedRecords.Select(r =>
                {
-                   Tuple<Type, IRecord> lookup = Tuple.Create<Type, IRecord>(domainType, r);
+                   Mivenor.Common.Tuple<Type, IRecord> lookup = Mivenor.Common.Tuple.Create<Type, IRecord>(domainType, r);
                    // Every related row must already have an instance registered under the domain
                    // type, otherwise the indexer throws KeyNotFoundException.
-                   return Tuple.Create<IRecord, object>(r, _instanceDictionary[lookup]);
+                   return Mivenor.Common.Tuple.Create<IRecord, object>(r, _instanceDictionary[lookup]);
                });
 
                 // Once a type is on the stack its instances are not descended into again, which
                 // stops infinite recursion on cycles. The tuples are re-evaluated lazily, but the
                 // dictionary lookup returns the same instances each time.
                 if (!inheritenceStack.Contains(domainType))
-                    tuples.ForEach(i => PopulateChildProperties(i.Value2, i.Value1, inheritenceStack));
+                    tuples.ForEach(i => PopulateChildProperties(i.Value2, domainType, i.Value1, inheritenceStack));
 
                 // A single-valued property gets the first related instance. A collection property
                 // gets a lazy sequence of instances, not a materialised list.
@@ -318,9 +326,12 @@ namespace Mivenor.Relational.Repository
             return Reflector.IsEnumerable(propertyInfo.PropertyType) ? propertyInfo.PropertyType.GetGenericArguments().First() : propertyInfo.PropertyType;
         }
 
-        protected Object PopulateChildProperties(Object instance, IRecord record, List<Type> inheritenceStack)
+        /// <summary>
+        /// The mapped type, not the runtime one, names the relations and the map, so a type picked
+        /// by a discriminator gets its children too.
+        /// </summary>
+        protected Object PopulateChildProperties(Object instance, Type type, IRecord record, List<Type> inheritenceStack)
         {
-            Type type = instance.GetType();
             inheritenceStack.Add(type);
             var relatives = QueryBuilderHelper.GetRelatives(this.RepositoryMapIndex, type);
             relatives.ForEach(p => _dynamicAccessor.Write(instance, p.RelativeProperty, GetChildPropertyValue(type, p.RelativeType, record, p.RelativeProperty, inheritenceStack)));

@@ -141,13 +141,14 @@ namespace Mivenor.Relational.Mapping.Index
 				return;
 
 			var bf = new BinaryFormatter();
-			// FileMode.Create overwrites the old file in place, which may keep its original
-			// creation time on some file systems and so affect expiry.
 			using (Stream stream = new FileStream(CachePath, FileMode.Create))
 			{
 				bf.Serialize(stream, mapIndex);
 				stream.Flush();
 			}
+			// FileMode.Create overwrites the old file in place, which may keep its original
+			// creation time, so the rewritten file is stamped as new for expiry.
+			File.SetCreationTime(CachePath, DateTime.Now);
 		}
 
 		IMapIndex LoadFromCache()

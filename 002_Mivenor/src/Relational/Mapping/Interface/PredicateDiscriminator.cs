@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Mivenor.Common.Proxy;
-using Mivenor.Common;
 
 namespace Mivenor.Relational.Mapping.Interface{
     [Serializable]
     public class PredicateDiscriminator: IDiscriminate{
-        private List<Tuple<Func<Record.IRecord,bool>,Type>> _predicates = new List<Tuple<Func<Record.IRecord, bool>, Type>>();
+        private List<Mivenor.Common.Tuple<Func<Record.IRecord,bool>,Type>> _predicates = new List<Mivenor.Common.Tuple<Func<Record.IRecord, bool>, Type>>();
         private Type _defaultType = typeof(Object);
 
         /// <summary>
@@ -15,7 +13,7 @@ namespace Mivenor.Relational.Mapping.Interface{
         /// predicates before broader ones.
         /// </summary>
         public PredicateDiscriminator RegisterType<T>(Func<Record.IRecord,bool> predicate){
-            this._predicates.Add(Tuple.Create(predicate, typeof(T)));
+            this._predicates.Add(Mivenor.Common.Tuple.Create(predicate, typeof(T)));
             return this;
         }
         

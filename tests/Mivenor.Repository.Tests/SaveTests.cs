@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Linq;
+using Mivenor.Data;
+using Mivenor.Relational.Repository;
+using Xunit;
+
+namespace Mivenor.Repository.Tests
+{
+    [Collection("Library")]
+    public class SaveTests : IClassFixture<LibraryDatabase>
+    {
+        readonly DatabaseRepository _repository = new DatabaseRepository("Library");
+
+        static object Value(string sql)
+        {
+            using (var database = new DataInterface(ConfigurationManager.ConnectionStrings["Library"]))
+                return database.GetValue(sql);
+        }
+
+        static long Count(string fromWhere)
+        {
+            return Convert.ToInt64(Value("SELECT COUNT(*) FROM " + fromWhere));
+        }
+
+        [Fact]
+        public void Persist_inserts_a_new_graph_and_gives_the_children_their_parents_generated_keys()
+        {
+            var book = new Book { Title = "N1", Reviews = new List<Review> { new Review { Stars = 4 } } };
+            var author = new Author { Name = "New", Books = new List<Book> { book, new Book { Title = "N2" } } };
+            _repository.Persist(author);
+
+            Assert.Equal("New", Value("SELECT Name FROM Authors WHERE AuthorId = " + author.Id));
+            Assert.Equal(2L, Count("Books WHERE AuthorId = " + author.Id));
+            Assert.Equal(4L, Convert.ToInt64(Value("SELECT Stars FROM Reviews WHERE BookId = " + book.Id)));
+            Assert.Equal(new[] { author.Id, book.Id }, new[] { book.AuthorId, book.Reviews[0].BookId });
+            Assert.False(author.InstanceState.IsNew || author.InstanceState.IsDirty);
+
+            _repository.Persist(new AuthorTag { AuthorId = author.Id, TagId = 2 });
+            Assert.Equal(1L, Count("AuthorTags WHERE AuthorId = " + author.Id));
+        }
+
+        [Fact]
+        public void Persist_updates_a_changed_loaded_object_and_writes_nothing_for_an_unchanged_one()
+        {
+            var cid = _repository.GetInstance<Author>(3);
+            var unchanged = new DatabaseRepository("Library").GetInstance<Author>(3);
+            cid.Name = "Cyd";
+            _repository.Persist(cid);
+            Assert.Equal("Cyd", Value("SELECT Name FROM Authors WHERE AuthorId = 3"));
+
+            _repository.Persist(unchanged);
+            Assert.Equal("Cyd", Value("SELECT Name FROM Authors WHERE AuthorId = 3"));
+        }
+
+        [Fact]
+        public void Delete_removes_the_row_and_recursively_the_children_and_links_but_not_the_many_to_many_relatives()
+        {
+            var book = new Book { Title = "D1", Reviews = new List<Review> { new Review { Stars = 1 } } };
+            var other = new Book { Title = "D2" };
+            var author = new Author { Name = "Del", Books = new List<Book> { book, other } };
+            _repository.Persist(author);
+
+            _repository.Delete(other);
+            Assert.Equal(1L, Count("Books WHERE AuthorId = " + author.Id));
+
+            _repository.Delete(author, true);
+            Assert.Equal(0L, Count("Authors WHERE AuthorId = " + author.Id) + Count("Books WHERE AuthorId = " + author.Id)
+                             + Count("Reviews WHERE BookId = " + book.Id));
+
+            _repository.Delete(new Author { Id = 2, Tags = new List<Tag> { new Tag { TagId = 1 } } }, true);
+            Assert.Equal(0L, Count("AuthorTags WHERE AuthorId = 2"));
+            Assert.Equal(1L, Count("Tags WHERE TagId = 1"));
+        }
+
+        [Fact]
+        public void Persist_writes_the_links_added_to_and_removed_from_the_list_GetRelatives_returned()
+        {
+            var ann = _repository.GetInstance<Author>(1);
+            ann.Tags = _repository.GetRelatives<Tag, Author>(ann);
+            ann.Tags.Remove(ann.Tags.Single(t => t.Label == "x"));
+            ann.Tags.Add(new Tag { Label = "z" });
+            _repository.Persist(ann);
+
+            Assert.Equal(new[] { "y", "z" }, _repository.GetRelatives<Tag, Author>(ann).Select(t => t.Label).OrderBy(l => l));
+            Assert.Equal(1L, Count("AuthorTags WHERE AuthorId = 1 AND TagId = " + ann.Tags.Single(t => t.Label == "z").TagId));
+        }
+
+        [Fact]
+        public void A_transaction_writes_its_changes_at_completion_and_none_at_abort_then_the_repository_is_immediate_again()
+        {
+            var first = new Author { Name = "T1" };
+            var second = new Author { Name = "T2" };
+            _repository.BeginTransaction();
+            _repository.Persist(first);
+            _repository.Persist(second);
+            _repository.Delete(first);
+            Assert.Equal(0L, Count("Authors WHERE Name LIKE 'T%'"));
+            _repository.CompleteTransaction();
+            Assert.Equal("T2", Value("SELECT Name FROM Authors WHERE Name LIKE 'T%'"));
+
+            _repository.BeginTransaction();
+            _repository.Delete(second);
+            _repository.Persist(new Author { Name = "T3" });
+            _repository.AbortTransaction();
+            _repository.CompleteTransaction();
+            _repository.AbortTransaction();
+            Assert.Equal("T2", Value("SELECT Name FROM Authors WHERE Name LIKE 'T%'"));
+
+            _repository.Persist(new Author { Name = "T4" });
+            Assert.Equal(2L, Count("Authors WHERE Name LIKE 'T%'"));
+        }
+
+        [Fact]
+        public void With_EnforceConcurrency_updating_a_row_another_caller_changed_or_deleted_raises_ConcurrencyException()
+        {
+            var changed = new Author { Name = "C1", Modified = new DateTime(2020, 1, 1) };
+            var deleted = new Author { Name = "C2" };
+            _repository.Persist(changed);
+            _repository.Persist(deleted);
+            var other = new DatabaseRepository("Library");
+            var theirs = other.GetInstance<Author>(changed.Id);
+            theirs.Name = "C1b";
+            theirs.Modified = new DateTime(2021, 1, 1);
+            other.Persist(theirs);
+            other.Delete(new Author { Id = deleted.Id });
+
+            _repository.EnforceConcurrency = true;
+            changed.Name = deleted.Name = "Mine";
+            Assert.Equal("Authors", Assert.Throws<ConcurrencyException>(() => _repository.Persist(changed)).Table);
+            Assert.Equal("Authors", Assert.Throws<ConcurrencyException>(() => _repository.Persist(deleted)).Table);
+            Assert.Equal(0L, Count("Authors WHERE Name = 'Mine'"));
+        }
+    }
+}
