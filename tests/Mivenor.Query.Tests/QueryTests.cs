@@ -72,7 +72,7 @@ namespace Mivenor.Query.Tests
         }
 
         [Fact]
-        public void Select_translates_columns_joins_criteria_group_order_and_top()
+        public void SelectTranslatesColumnsJoinsCriteriaGroupOrderAndTop()
         {
             Assert.Equal(
                 "|SELECT TOP (10) [c].[Name] AS [Customer], ( COUNT(*) ) AS [Lines] |FROM Orders AS o " +
@@ -84,7 +84,7 @@ namespace Mivenor.Query.Tests
         }
 
         [Fact]
-        public void Paged_select_numbers_rows_in_a_derived_table()
+        public void PagedSelectNumbersRowsInADerivedTable()
         {
             var select = Select.Query(Table.From("Orders"), List(Column.Named("Id").OwnedBy("Orders"), Column.Named("Total").OwnedBy("Orders")));
             select.Qualifiers.Add(Page.PageSize(20).PageIndex(3)).Add(Order.By().Descending("Total", "Orders"));
@@ -97,7 +97,7 @@ namespace Mivenor.Query.Tests
         }
 
         [Fact]
-        public void Paged_select_with_an_alias_closes_its_bracket()
+        public void PagedSelectWithAnAliasClosesItsBracket()
         {
             var select = Select.Query(Table.From("Orders"), Column.Named("Id").OwnedBy("Orders")).As("x");
             select.Qualifiers.Add(Page.PageSize(20).PageIndex(1));
@@ -108,7 +108,7 @@ namespace Mivenor.Query.Tests
         }
 
         [Fact]
-        public void Statements_translate_to_t_sql()
+        public void StatementsTranslateToTSql()
         {
             Assert.Equal(new[]
             {
@@ -127,7 +127,7 @@ namespace Mivenor.Query.Tests
         }
 
         [Fact]
-        public void Declarations_and_assignments_in_one_batch_are_separate_statements()
+        public void DeclarationsAndAssignmentsInOneBatchAreSeparateStatements()
         {
             Assert.Equal("|DECLARE @n      int |SET @n = (1) |DECLARE @m      int",
                          Sql(List(Variable.Declare("n", typeof(int)), Variable.Named("n").Set((Literal)1), Variable.Declare("m", typeof(int)))));
@@ -135,7 +135,7 @@ namespace Mivenor.Query.Tests
         }
 
         [Fact]
-        public void Clauses_and_criteria_carry_their_conjunctions()
+        public void ClausesAndCriteriaCarryTheirConjunctions()
         {
             // Two clauses joined by SearchCriteria.And / Or.
             var two = new SearchCriteria().And(new CriteriaClause(Col("a", "").EqualTo((Literal)1)))
@@ -156,14 +156,14 @@ namespace Mivenor.Query.Tests
         }
 
         [Fact]
-        public void Table_joined_on_criteria_without_a_join_type_is_inner_joined()
+        public void TableJoinedOnCriteriaWithoutAJoinTypeIsInnerJoined()
         {
             var table = Table.From("Orders").Join(Table.From("Lines").On(Col("OrderId", "Lines").EqualTo(Column.Named("Id").OwnedBy("Orders"))));
             Assert.Equal("Orders |JOIN Lines ON ( [Lines].[OrderId] = [Orders].[Id] )", Sql(table));
         }
 
         [Fact]
-        public void Parameterize_turns_literals_into_shared_parameters()
+        public void ParameterizeTurnsLiteralsIntoSharedParameters()
         {
             var select = Select.Query(Table.From("Orders"), Column.Named("Id"));
             select.Qualifiers.Add(Where.Criteria(new CriteriaClause(Col("Id", "").EqualTo((Literal)7), Col("Total", "").GreaterThan((Literal)7),
@@ -185,7 +185,7 @@ namespace Mivenor.Query.Tests
         }
 
         [Fact]
-        public void Parameterize_maps_domain_properties_to_their_columns()
+        public void ParameterizeMapsDomainPropertiesToTheirColumns()
         {
             var map = new BindingMap { RepositoryName = "Shop", TargetType = typeof(Customer), TargetName = "Customer" };
             map.AddSource(new SourceMap { SourceName = "Customers", SourceType = SourceMapType.Parent });
@@ -202,7 +202,7 @@ namespace Mivenor.Query.Tests
         }
 
         [Fact]
-        public void Query_objects_read_back_from_xml_into_the_same_sql()
+        public void QueryObjectsReadBackFromXmlIntoTheSameSql()
         {
             var batch = Statements().Add(JoinedSelect());
             var element = XElement.Parse(batch.GetXElementRepresentation().ToString());
@@ -213,7 +213,7 @@ namespace Mivenor.Query.Tests
         }
 
         [Fact]
-        public void Update_assignments_and_outputs_read_back_from_xml()
+        public void UpdateAssignmentsAndOutputsReadBackFromXml()
         {
             var update = new Update(Table.From("Orders"), List(new AssignmentColumn("Total").Set(Variable.Named("n"))), Where.Criteria(new SearchCriteria()))
                 .Outputs(List(Column.Named("Total")), "Keys");
@@ -226,7 +226,7 @@ namespace Mivenor.Query.Tests
         }
 
         [Fact]
-        public void Search_criteria_round_trip_through_xml_serializer()
+        public void SearchCriteriaRoundTripThroughXmlSerializer()
         {
             var criteria = new SearchCriteria().And(new CriteriaClause(Col("a", "t").EqualTo((Literal)1), Col("b", "t").Like((Literal)"'x%'").Or()))
                                                .And(new CriteriaClause(Col("c", "t").Between((Literal)1).And((Literal)2)));

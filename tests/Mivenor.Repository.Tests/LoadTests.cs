@@ -24,14 +24,14 @@ namespace Mivenor.Repository.Tests
         }
 
         [Fact]
-        public void Opens_the_named_connection_and_refuses_an_unknown_name()
+        public void OpensTheNamedConnectionAndRefusesAnUnknownName()
         {
             Assert.Equal("Library", _repository.RepositoryName);
             Assert.Throws<DataInterfaceException>(() => new DatabaseRepository("Missing"));
         }
 
         [Fact]
-        public void GetInstance_finds_by_id_by_key_list_and_by_instruction()
+        public void GetInstanceFindsByIdByKeyListAndByInstruction()
         {
             var ann = _repository.GetInstance<Author>(1);
             Assert.Equal("Ann", ann.Name);
@@ -41,7 +41,7 @@ namespace Mivenor.Repository.Tests
         }
 
         [Fact]
-        public void GetInstance_gives_a_new_object_on_no_match_and_needs_a_key_for_the_id_form()
+        public void GetInstanceGivesANewObjectOnNoMatchAndNeedsAKeyForTheIdForm()
         {
             var none = _repository.GetInstance<Author>(99);
             Assert.Equal(0, none.Id);
@@ -50,7 +50,7 @@ namespace Mivenor.Repository.Tests
         }
 
         [Fact]
-        public void GetCollection_filters_by_criteria_and_by_domain_criterion()
+        public void GetCollectionFiltersByCriteriaAndByDomainCriterion()
         {
             Assert.Equal(new[] { "Bob" }, Names(_repository.GetCollection(new LoadInstruction<Author>().Where(NameIs("Bob")))));
             Assert.Equal(new[] { "Ann" }, Names(_repository.GetCollection(new LoadInstruction<Author>()
@@ -58,7 +58,7 @@ namespace Mivenor.Repository.Tests
         }
 
         [Fact]
-        public void GetCollection_orders_and_pages_returning_each_object_once()
+        public void GetCollectionOrdersAndPagesReturningEachObjectOnce()
         {
             var byName = Order.By().Descending("Name", "Authors");
             Assert.Equal(new[] { "Cid", "Bob", "Ann" }, Names(_repository.GetCollection(new LoadInstruction<Author>().OrderBy(byName))));
@@ -66,7 +66,7 @@ namespace Mivenor.Repository.Tests
         }
 
         [Fact]
-        public void LoadOnly_restricts_the_columns_until_LoadAllProperties()
+        public void LoadOnlyRestrictsTheColumnsUntilLoadAllProperties()
         {
             var only = _repository.GetCollection(new LoadInstruction<Book>().LoadOnly("Title"));
             Assert.True(only.All(b => b.AuthorId == 0 && b.Title != null));
@@ -75,7 +75,7 @@ namespace Mivenor.Repository.Tests
         }
 
         [Fact]
-        public void Child_instructions_bind_only_the_relatives_asked_for()
+        public void ChildInstructionsBindOnlyTheRelativesAskedFor()
         {
             var ann = _repository.GetInstance(new LoadInstruction<Author>().Where(NameIs("Ann")).ChildInstruction<Book>(c => c));
             Assert.Equal(new[] { "A1", "A2" }, ann.Books.Select(b => b.Title).OrderBy(t => t));
@@ -86,7 +86,7 @@ namespace Mivenor.Repository.Tests
         }
 
         [Fact]
-        public void EagerLoad_binds_every_relative_and_LimitRecursion_stops_it()
+        public void EagerLoadBindsEveryRelativeAndLimitRecursionStopsIt()
         {
             var ann = _repository.GetInstance(new LoadInstruction<Author>().Where(NameIs("Ann")).EagerLoad());
             Assert.Equal(new[] { "x", "y" }, ann.Tags.Select(t => t.Label).OrderBy(l => l));
@@ -97,7 +97,7 @@ namespace Mivenor.Repository.Tests
         }
 
         [Fact]
-        public void ConstrainByChildren_keeps_the_parents_with_matching_children()
+        public void ConstrainByChildrenKeepsTheParentsWithMatchingChildren()
         {
             var authors = _repository.GetCollection(new LoadInstruction<Author>().ConstrainByChildren(true)
                 .ChildInstruction<Book>(c => c.Where(Criterion.Column("Title", "Books").EqualTo((Literal)"B1").ToClause())));
@@ -105,7 +105,7 @@ namespace Mivenor.Repository.Tests
         }
 
         [Fact]
-        public void GetRelative_follows_a_one_to_many_relationship_from_either_side()
+        public void GetRelativeFollowsAOneToManyRelationshipFromEitherSide()
         {
             var ann = _repository.GetInstance<Author>(1);
             var books = _repository.GetRelatives<Book, Author>(ann);
@@ -114,7 +114,7 @@ namespace Mivenor.Repository.Tests
         }
 
         [Fact]
-        public void GetRelatives_follows_a_many_to_many_relationship_from_either_side()
+        public void GetRelativesFollowsAManyToManyRelationshipFromEitherSide()
         {
             var ann = _repository.GetInstance<Author>(1);
             var instruction = new LoadInstruction<Tag>();
@@ -127,13 +127,13 @@ namespace Mivenor.Repository.Tests
         }
 
         [Fact]
-        public void GetRelatives_without_a_relationship_raises()
+        public void GetRelativesWithoutARelationshipRaises()
         {
             Assert.Throws<RepositoryException>(() => _repository.GetRelatives<Shape, Author>(new Author { Id = 1 }));
         }
 
         [Fact]
-        public void A_discriminator_picks_the_type_of_each_row()
+        public void ADiscriminatorPicksTheTypeOfEachRow()
         {
             var shapes = _repository.GetCollection(new LoadInstruction<Shape>().OrderBy(Order.By().Ascending("ShapeId", "Shapes")));
             Assert.IsType<Circle>(shapes[0]);

@@ -25,7 +25,7 @@ namespace Mivenor.Repository.Tests
         }
 
         [Fact]
-        public void Persist_inserts_a_new_graph_and_gives_the_children_their_parents_generated_keys()
+        public void PersistInsertsANewGraphAndGivesTheChildrenTheirParentsGeneratedKeys()
         {
             var book = new Book { Title = "N1", Reviews = new List<Review> { new Review { Stars = 4 } } };
             var author = new Author { Name = "New", Books = new List<Book> { book, new Book { Title = "N2" } } };
@@ -42,7 +42,7 @@ namespace Mivenor.Repository.Tests
         }
 
         [Fact]
-        public void Persist_updates_a_changed_loaded_object_and_writes_nothing_for_an_unchanged_one()
+        public void PersistUpdatesAChangedLoadedObjectAndWritesNothingForAnUnchangedOne()
         {
             var cid = _repository.GetInstance<Author>(3);
             var unchanged = new DatabaseRepository("Library").GetInstance<Author>(3);
@@ -55,7 +55,7 @@ namespace Mivenor.Repository.Tests
         }
 
         [Fact]
-        public void Delete_removes_the_row_and_recursively_the_children_and_links_but_not_the_many_to_many_relatives()
+        public void DeleteRemovesTheRowAndRecursivelyTheChildrenAndLinksButNotTheManyToManyRelatives()
         {
             var book = new Book { Title = "D1", Reviews = new List<Review> { new Review { Stars = 1 } } };
             var other = new Book { Title = "D2" };
@@ -75,7 +75,7 @@ namespace Mivenor.Repository.Tests
         }
 
         [Fact]
-        public void Persist_writes_the_links_added_to_and_removed_from_the_list_GetRelatives_returned()
+        public void PersistWritesTheLinksAddedToAndRemovedFromTheListGetRelativesReturned()
         {
             var ann = _repository.GetInstance<Author>(1);
             ann.Tags = _repository.GetRelatives<Tag, Author>(ann);
@@ -88,7 +88,7 @@ namespace Mivenor.Repository.Tests
         }
 
         [Fact]
-        public void A_transaction_writes_its_changes_at_completion_and_none_at_abort_then_the_repository_is_immediate_again()
+        public void ATransactionWritesItsChangesAtCompletionAndNoneAtAbortThenTheRepositoryIsImmediateAgain()
         {
             var first = new Author { Name = "T1" };
             var second = new Author { Name = "T2" };
@@ -113,7 +113,7 @@ namespace Mivenor.Repository.Tests
         }
 
         [Fact]
-        public void With_EnforceConcurrency_updating_a_row_another_caller_changed_or_deleted_raises_ConcurrencyException()
+        public void WithEnforceConcurrencyUpdatingARowAnotherCallerChangedOrDeletedRaisesConcurrencyException()
         {
             var changed = new Author { Name = "C1", Modified = new DateTime(2020, 1, 1) };
             var deleted = new Author { Name = "C2" };
