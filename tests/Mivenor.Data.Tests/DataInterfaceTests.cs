@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using Mivenor.Data;
@@ -171,8 +170,6 @@ namespace Mivenor.Data.Tests
         {
             Assert.IsType<MSSQL9Provider>(DatabaseProviderFactory.GetProvider(typeof(MSSQL9Provider).AssemblyQualifiedName));
             Assert.Throws<DataInterfaceException>(() => DatabaseProviderFactory.GetProvider("Mivenor.Data.NoSuchProvider, Mivenor"));
-            using (var sqlServer = new DataInterface(new ConnectionStringSettings("SqlServer", "Server=.;Database=Orders", "System.Data.SqlClient")))
-                Assert.IsType<SqlConnection>(sqlServer.Connection);
         }
 
         [Fact]

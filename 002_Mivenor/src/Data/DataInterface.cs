@@ -24,14 +24,11 @@ namespace Mivenor.Data
         protected readonly Dictionary<string, IDbDataParameter[]> _procedures = new Dictionary<string, IDbDataParameter[]>();
 
         /// <summary>
-        /// The provider is the assembly-qualified type named by the settings' providerName; SQL Server's own
-        /// invariant name (the configuration default) selects <see cref="MSSQL9Provider"/>.
+        /// The provider is the assembly-qualified type named by the settings' providerName.
         /// </summary>
         public DataInterface(ConnectionStringSettings settings)
         {
-            Provider = string.IsNullOrEmpty(settings.ProviderName) || settings.ProviderName == "System.Data.SqlClient"
-                ? new MSSQL9Provider()
-                : DatabaseProviderFactory.GetProvider(settings.ProviderName);
+            Provider = DatabaseProviderFactory.GetProvider(settings.ProviderName);
             Connection = Provider.GetConnection(settings.ConnectionString);
         }
 
