@@ -26,9 +26,9 @@ namespace SqlServerStandIn
         }
 
         public override string ConnectionString { get; set; }
-        public override string Database { get { return "main"; } }
+        public override string Database { get { return _sqlite.Database; } }
         public override string DataSource { get { return _sqlite.DataSource; } }
-        public override string ServerVersion { get { return "9.00"; } }
+        public override string ServerVersion { get { return _sqlite.ServerVersion; } }
 
         public override ConnectionState State
         {

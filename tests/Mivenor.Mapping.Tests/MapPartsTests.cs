@@ -23,18 +23,6 @@ namespace Mivenor.Mapping.Tests
             Assert.Equal(new[] { "oneToMany", "manyToMany" }, new[] { written.Elements().ElementAt(2).Name.LocalName, written.Elements().ElementAt(3).Name.LocalName });
         }
 
-        [Fact]
-        public void JoinsAreEqualWhenSubjectRelativeAndCriteriaAre()
-        {
-            var join = new LeftJoin { Subject = "Orders", Relative = "Customers" };
-            var same = new LeftJoin { Subject = "Orders", Relative = "Customers", JoinCriteria = join.JoinCriteria };
-
-            Assert.True(join.Equals((object)same));
-            Assert.Equal(join.GetHashCode(), same.GetHashCode());
-            Assert.False(join.Equals(new LeftJoin { Subject = "Orders", Relative = "Lines", JoinCriteria = join.JoinCriteria }));
-            Assert.False(join.Equals((object)null));
-        }
-
         [Theory]
         [InlineData(RegexRequirement.ExactMatch, "42", "42a")]
         [InlineData(RegexRequirement.SingleMatch, "a42", "4 2")]

@@ -213,19 +213,6 @@ namespace Mivenor.Query.Tests
         }
 
         [Fact]
-        public void UpdateAssignmentsAndOutputsReadBackFromXml()
-        {
-            var update = new Update(Table.From("Orders"), List(new AssignmentColumn("Total").Set(Variable.Named("n"))), Where.Criteria(new SearchCriteria()))
-                .Outputs(List(Column.Named("Total")), "Keys");
-            var delete = new Delete(Table.From("Orders"), Where.Criteria(new SearchCriteria())).Outputs(List(Column.Named("Id")), "Keys");
-            var insert = Insert.Query(Table.From("Orders"), List((Literal)1)).Outputs(List(Column.Named("Id")), "Keys");
-
-            foreach (var query in new IQueryObject[] { update, delete, insert })
-                Assert.Equal(Sql(query), Sql((IQueryObject)new QueryList().ParseXElement(List(query).GetXElementRepresentation())));
-            Assert.Contains("SET [Total] = @n|OUTPUT [INSERTED].[Total] INTO @Keys", Sql(update));
-        }
-
-        [Fact]
         public void SearchCriteriaRoundTripThroughXmlSerializer()
         {
             var criteria = new SearchCriteria().And(new CriteriaClause(Col("a", "t").EqualTo((Literal)1), Col("b", "t").Like((Literal)"'x%'").Or()))

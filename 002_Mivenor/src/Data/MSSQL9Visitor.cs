@@ -331,7 +331,7 @@ namespace Mivenor.Data
 			// is ignored.
 			if (insert.SelectQuery != null)
 			{
-				if (insert.ColumnList?.Count > 0)
+				if (insert.ColumnList != null && insert.ColumnList.Count > 0)
 					return string.Format ("\r\nINSERT {0} ({1}) {2}\r\n {3}",
                        visitor.Translate(insert.Table),
 					   visitor.Translate(insert.ColumnList),
@@ -342,7 +342,7 @@ namespace Mivenor.Data
                     output,
 					visitor.Translate(insert.SelectQuery));
 			}
-		    if ( insert.ColumnList?.Count > 0 )
+		    if ( insert.ColumnList != null && insert.ColumnList.Count > 0 )
                 return string.Format("\r\nINSERT INTO {0} ({1}) {2}\r\n Values({3})",
 					visitor.Translate(insert.Table),
 					visitor.Translate(insert.ColumnList),

@@ -51,17 +51,3 @@ namespace Mivenor.Data.Query
         }
     }
 }
-
-namespace Mivenor.Data.Try
-{
-    public static class LiteralExtensions
-    {
-        /// <summary>
-        /// Wraps any value, null included, as a literal.
-        /// </summary>
-        public static Query.Literal Literal(this object value)
-        {
-            return new Query.Literal(value);
-        }
-    }
-}

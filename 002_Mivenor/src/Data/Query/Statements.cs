@@ -137,26 +137,3 @@ namespace Mivenor.Data.Query
         }
     }
 }
-
-namespace Mivenor.Data
-{
-    using Mivenor.Data.Query;
-
-    /// <summary>
-    /// GROUP BY columns. It lives in Mivenor.Data because MSSQL9Visitor also imports Regex's Group.
-    /// </summary>
-    [Serializable]
-    public class Group : ColumnContainer<Column>, IQueryQualifier
-    {
-        public override XElement GetXElementRepresentation()
-        {
-            return new XElement("group", _columns.GetXElementRepresentation());
-        }
-
-        public override object ParseXElement(XElement element)
-        {
-            _columns = QueryDeserializer.DeserializeAmbiguousChild<QueryList>(element.Elements().First());
-            return this;
-        }
-    }
-}

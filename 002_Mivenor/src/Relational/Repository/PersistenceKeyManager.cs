@@ -101,10 +101,9 @@ namespace Mivenor.Relational.Repository
 
         public IQueryObject GetVariableDeclarations()
         {
-            // Each declaration sits in its own list, so the batch joins them with spaces rather than commas.
             return _types.SelectMany(t => _repositoryMapIndex.GetMap(t).GetAssignments()
                                               .Where(a => GetKeyVariable(t, a) != null)
-                                              .Select(a => new QueryList().Add(Variable.Declare(GetKeyVariable(t, a), Reflector.GetMemberType(t, a.Target.Field)))))
+                                              .Select(a => (IQueryObject)Variable.Declare(GetKeyVariable(t, a), Reflector.GetMemberType(t, a.Target.Field))))
                          .ToQueryList();
         }
 
