@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Mivenor.Aspect;
 using Mivenor.Relational.Repository;
 using PostSharp.Laos;
@@ -75,7 +76,14 @@ namespace Mivenor.Common.Tests
             var args = new MethodExecutionEventArgs(report, new Greeter(), new object[0]);
 
             aspect.OnEntry(args);
+            aspect.OnEntry(args);
+            aspect.OnExit(args);
             Assert.True(LazyLoadingProxy.LazyLoadingLocked);
+            bool elsewhere = true;
+            var other = new Thread(() => elsewhere = LazyLoadingProxy.LazyLoadingLocked);
+            other.Start();
+            other.Join();
+            Assert.False(elsewhere);
             aspect.OnExit(args);
             Assert.False(LazyLoadingProxy.LazyLoadingLocked);
         }

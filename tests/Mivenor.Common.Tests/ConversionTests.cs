@@ -41,6 +41,7 @@ namespace Mivenor.Common.Tests
             Assert.Equal(new[] { 1, 2 }, (ICollection<int>) numbers);
             var list = new StatefulList<int> { 4 };
             Assert.Same(list, TypeCaster.ConvertValue<IList<int>>(list));
+            Assert.Equal(new[] { "north", "south" }, TypeCaster.ConvertValue<IList<string>>(new List<object> { "north", "south" }));
         }
 
         [Fact]
@@ -92,13 +93,13 @@ namespace Mivenor.Common.Tests
         [Fact]
         public void LinqToXmlSerializableReadsBackWhatItWrote()
         {
-            var serializer = new XmlSerializer(typeof(Note));
+            var serializer = new XmlSerializer(typeof(List<Note>));
             var writer = new StringWriter();
-            serializer.Serialize(writer, new Note { Text = "x<y & z" });
+            serializer.Serialize(writer, new List<Note> { new Note { Text = "x<y & z" }, new Note { Text = "b" } });
 
-            var read = (Note) serializer.Deserialize(new StringReader(writer.ToString()));
+            var read = (List<Note>) serializer.Deserialize(new StringReader(writer.ToString()));
 
-            Assert.Equal("x<y & z", read.Text);
+            Assert.Equal(new[] { "x<y & z", "b" }, read.Select(n => n.Text));
         }
     }
 }

@@ -32,17 +32,18 @@ namespace Mivenor.Common.Tests
             LogManager.RegisterLogAdapter(recorder);
 
             var ex = new Exception("outer", new Exception("inner"));
+            LogManager.LogError("asm", "cls", "Save", Severities.Low, "text");
             LogManager.LogError(ex);
             LogManager.LogError(ex, Severities.High);
             LogManager.LogError(ex, Severities.Moderate, "failed {0}", "x");
-            LogManager.LogError("asm", "cls", "Save", Severities.Low, "text");
             LogManager.LogError("asm", "cls", "Load", Severities.Critical, "text", "id {0}", "7");
             LogManager.LogError("asm", "cls", "Load", Severities.Critical, "text", "id {0}", "7");
 
-            Assert.Equal(new[] { "Null:Low", "Null:High", "Null:Moderate", "Save:Low", "Load:Critical" }, recorder.Rows);
-            Assert.Equal(5, handled.Count);
-            Assert.Equal(new[] { "Low;Null;Null;inner", "High;Null;Null;inner", "Moderate;Null;Null;failed x", "Low;CommonTests;Save;", "Critical;CommonTests;Load;id 7" },
+            Assert.Equal(new[] { "Save:Low", "Null:Low", "Null:High", "Null:Moderate", "Load:Critical" }, recorder.Rows);
+            Assert.Equal(new[] { "CommonTests", "Null", "Null", "Null", "CommonTests" }, handled);
+            Assert.Equal(new[] { "Low;CommonTests;Save;", "Low;Null;Null;inner", "High;Null;Null;inner", "Moderate;Null;Null;failed x", "Critical;CommonTests;Load;id 7" },
                 File.ReadAllLines(Path.Combine("logs", "configured_0.log")));
+            Assert.True(File.Exists(Path.Combine("logs", "b", "errorLog_0.log")) && File.Exists(Path.Combine("logs", "c", "errorLog_0.log")));
         }
 
         static string[][] WriteRows(string configuration, params Severities[] severities)

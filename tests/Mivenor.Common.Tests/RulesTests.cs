@@ -19,6 +19,8 @@ namespace Mivenor.Common.Tests
             Assert.True(LogicParser.Evaluate("(1<2)||(3>4)"));
             Assert.False(LogicParser.Evaluate("(1<2)++(3>4)"));
             Assert.True(LogicParser.Evaluate("((1<2)++(2>=2))||x==y"));
+            Assert.True(LogicParser.Evaluate("5>3++15>3"));
+            Assert.False(LogicParser.Evaluate("1<2++3>4||1<2||1<2++3>4"));
             Assert.False(LogicParser.Evaluate("not a rule"));
         }
 
@@ -27,12 +29,15 @@ namespace Mivenor.Common.Tests
         {
             var table = new Hashtable { { "a", new ArrayList { 1, 2, 3 } }, { "b", new ArrayList { 2, 3, 4 } }, { "c", new ArrayList { 9 } } };
             Assert.Equal(new object[] { 2, 3 }, LogicParser.Evaluate("a++b", table).ToArray());
-            Assert.Equal(new object[] { 1, 2, 3, 9 }, LogicParser.Evaluate("a||c", table).ToArray());
+            Assert.Equal(new object[] { 1, 2, 3, 4 }, LogicParser.Evaluate("a||b", table).ToArray());
+            Assert.Equal(new object[] { 2, 3 }, LogicParser.Evaluate("a++b||a||a++b", table).ToArray());
             Assert.Equal(new object[] { 2, 3, 9 }, LogicParser.Evaluate("(a++b)||c", table).ToArray());
 
             Guid g1 = Guid.NewGuid(), g2 = Guid.NewGuid(), g3 = Guid.NewGuid();
             var lists = new Dictionary<string, List<Guid>> { { "a", new List<Guid> { g1, g2 } }, { "b", new List<Guid> { g2, g3 } }, { "c", new List<Guid> { g3 } } };
             Assert.Equal(new[] { g2 }, LogicParser.Evaluate("a++b", lists));
+            Assert.Equal(new[] { g1, g2, g3 }, LogicParser.Evaluate("a||b", lists));
+            Assert.Equal(new[] { g2 }, LogicParser.Evaluate("a++b||a||a++b", lists));
             Assert.Equal(new[] { g2, g3 }, LogicParser.Evaluate("(a++b)||c", lists));
             Assert.Equal(new[] { g3 }, LogicParser.Evaluate("c++(a||b)", lists));
         }
@@ -79,10 +84,11 @@ namespace Mivenor.Common.Tests
             Assert.True(five > two && two < five && five >= two && two <= five && five >= (Number) 5);
             Assert.False(five < two || two > five);
             Assert.True(five.Equals((Number) 5.0));
+            Assert.True((Number) 7.5 > (Number) 7 && Number.Parse("40000") > Number.Parse("7"));
 
-            var list = new List<Number> { 3, 1.5, 2 };
+            var list = new List<Number> { 3, 2.5, 2 };
             list.Sort();
-            Assert.Equal(new[] { 1.5, 2, 3 }, list.Select(n => (double) n));
+            Assert.Equal(new[] { 2, 2.5, 3 }, list.Select(n => (double) n));
         }
     }
 }

@@ -1123,10 +1123,11 @@ namespace Mivenor.Common
             // A null argument throws NullReferenceException inside the Number(object) constructor,
             // which calls GetType on it.
             Number number = new Number(obj);
-            // The switch is on the argument's active type, and both sides are converted to that
-            // type. If this instance holds a value the argument's type cannot hold, the conversion
-            // throws InvalidCastException. An example is 40000 compared with a short 5.
-            switch (number.ActiveType.Name)
+            // Both sides are converted to the wider of their two active types (by range, narrowest
+            // first below), so that neither conversion throws or drops a fraction.
+            string widths = "Int16 Int32 Int64 Decimal Single Double";
+            int rank = widths.IndexOf(number.ActiveType.Name);
+            switch (rank >= 0 && widths.IndexOf(_activeType.Name) > rank ? _activeType.Name : number.ActiveType.Name)
             {
                 case "Int16":
                     return System.Collections.Generic.Comparer<short>.Default.Compare((short)this, (short)number);

@@ -139,18 +139,19 @@ namespace Mivenor.Common
 
 			T expectedInstance;
 
-			// A value that is not IConvertible needs a public one-argument constructor on T taking
-			// its exact type; without one the result is default(T), not an error.
-			if (iconvertible == null) expectedInstance = NewInstance<T>(value);
-			else if (valueType.IsEnumerable() && expectedType.IsEnumerable())
+			if (valueType.IsEnumerable() && expectedType.IsEnumerable())
 			{
 				var valueEnumerable = value as IEnumerable;
 				var genericType = expectedType.GetGenericArguments().First();
 
 				// Elements are converted one by one to the first generic argument of T, so T must
-				// be generic or First() throws.
-				expectedInstance = NewInstance<T>(Convert.ChangeType(CastTo(valueEnumerable, genericType), expectedType));
+				// be generic or First() throws; an interface T is built as its mapped concrete list.
+				var items = Reflector.CallMethod(typeof(TypeCaster), "CastTo", new object[] { CastTo(valueEnumerable, genericType) }, new[] { genericType });
+				expectedInstance = (T)NewInstance(items, EnsureConcreteEnumerable(expectedType));
 			}
+			// A value that is not IConvertible needs a public one-argument constructor on T taking
+			// its exact type; without one the result is default(T), not an error.
+			else if (iconvertible == null) expectedInstance = NewInstance<T>(value);
 			else
 			{
 				try

@@ -95,7 +95,7 @@ namespace Mivenor.Logging
         public static void LogError(string assembly, string className, string method, Severities severity, string exceptionText)
         {
             // An empty error message still passes through string.Format, giving an empty Message.
-            InvokeHandlers(_applicationName, assembly, className, method, severity, exceptionText, "");
+            InvokeHandlers(null, assembly, className, method, severity, exceptionText, "");
         }
 
         /// <summary>
@@ -110,7 +110,7 @@ namespace Mivenor.Logging
         /// <param name="messageParameters">Optional message parameters</param>
         public static void LogError(string assembly, string className, string method, Severities severity, string exceptionText, string errorMessage, params string[] messageParameters)
         {
-            InvokeHandlers(_applicationName, assembly, className, method, severity, exceptionText, errorMessage, messageParameters);
+            InvokeHandlers(null, assembly, className, method, severity, exceptionText, errorMessage, messageParameters);
         }
 
         /// <summary>
@@ -170,7 +170,7 @@ namespace Mivenor.Logging
         /// <summary>
         /// Controls the invocation of the handler events
         /// </summary>
-        /// <param name="application">The application ID that caused the exception.</param>
+        /// <param name="application">The application ID that caused the exception; null for the configured name.</param>
         /// <param name="assembly">The assembly that caused the exception.</param>
         /// <param name="className">The <see cref="Type"/> that caused the exception.</param>
         /// <param name="method">The name of the method in which the exception occurred.</param>
@@ -198,7 +198,7 @@ namespace Mivenor.Logging
                 //create a new LogDetail for comparison against the last LogDetail.
                 LogDetail detail = new LogDetail
                                        {
-                                           Application = application,
+                                           Application = application ?? _applicationName,
                                            Assembly = assembly,
                                            ClassName = className,
                                            Exception = exceptionText,

@@ -32,11 +32,12 @@ namespace Mivenor.Logging
         }
 
         /// <summary>
-        /// Each element is its own key, so one adapter type can be registered with several configurations.
+        /// Each element's own settings XML, compared by reference, is its key, so one adapter type can be
+        /// registered with several configurations.
         /// </summary>
         protected override object GetElementKey(ConfigurationElement element)
         {
-            return element;
+            return ((LogAdapterElement) element).ConfigurationXml;
         }
     }
 

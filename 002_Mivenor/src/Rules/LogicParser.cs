@@ -175,10 +175,11 @@ namespace Mivenor.Rules
                             if (candidates.Contains(temp[i])) results.Add(temp[i]);
                         break;
                     case "||":
-                        // Union is plain concatenation, so ids in both lists appear twice. The
-                        // cast needs ArrayList entries, not any ICollection.
-                        results.AddRange((ArrayList)listCollection[m.Groups[1].Value]);
-                        results.AddRange((ArrayList)listCollection[m.Groups[3].Value]);
+                        // Each item is added once. The cast needs ArrayList entries, not any
+                        // ICollection.
+                        foreach (string name in new[] { m.Groups[1].Value, m.Groups[3].Value })
+                            foreach (object item in (ArrayList)listCollection[name])
+                                if (!results.Contains(item)) results.Add(item);
                         break;
                 }
                 // The results list is reused across passes, so a copy is stored before it is
@@ -187,7 +188,7 @@ namespace Mivenor.Rules
                 results.Clear();
                 // The pair is replaced by its new name and the string rescanned, so operators fold
                 // left to right with no precedence, e.g. "a++b||c" is (a++b)||c.
-                SubExpression = SubExpression.Replace(m.Value, newName);
+                SubExpression = reg.Replace(SubExpression, newName, 1);
                 m = reg.Match(SubExpression);
             }
             return SubExpression;
@@ -229,14 +230,15 @@ namespace Mivenor.Rules
                             if (candidates.Contains(temp[i])) results.Add(temp[i]);
                         break;
                     case "||":
-                        results.AddRange(listCollection[m.Groups[1].Value]);
-                        results.AddRange(listCollection[m.Groups[3].Value]);
+                        foreach (string name in new[] { m.Groups[1].Value, m.Groups[3].Value })
+                            foreach (Guid item in listCollection[name])
+                                if (!results.Contains(item)) results.Add(item);
                         break;
                 }
                 // A clone is stored because results is cleared and reused on the next pass.
                 listCollection.Add(newName, Mivenor.Common.Reflection.Reflector.Clone<List<Guid>>(results));
                 results.Clear();
-                SubExpression = SubExpression.Replace(m.Value, newName);
+                SubExpression = reg.Replace(SubExpression, newName, 1);
                 m = reg.Match(SubExpression);
             }
             return SubExpression;
@@ -290,7 +292,7 @@ namespace Mivenor.Rules
                         val = (m.Groups[1].Value != m.Groups[3].Value) ? "True" : "False";
                         break;
                 }
-                SubExpression = SubExpression.Replace(m.Value, val);
+                SubExpression = reg.Replace(SubExpression, val, 1);
                 m = reg.Match(SubExpression);
             }
 
@@ -310,7 +312,7 @@ namespace Mivenor.Rules
                         val = (m.Groups[1].Value == "True" || m.Groups[3].Value == "True") ? "True" : "False";
                         break;
                 }
-                SubExpression = SubExpression.Replace(m.Value, val);
+                SubExpression = reg.Replace(SubExpression, val, 1);
                 m = reg.Match(SubExpression);
             }
 

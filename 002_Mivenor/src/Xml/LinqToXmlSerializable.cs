@@ -25,9 +25,9 @@ namespace Mivenor.Xml
 
         public void ReadXml(XmlReader reader)
         {
-            // The reader is consumed into the serializer's element, whose first child is the one WriteXml wrote;
+            // Only the serializer's current element is read, whose first child is the one WriteXml wrote;
             // the parsed object returned by ParseXElement is discarded, so it must fill this instance.
-            ParseXElement(XElement.Load(reader).Elements().First());
+            ParseXElement(((XElement) XNode.ReadFrom(reader)).Elements().First());
         }
 
         public void WriteXml(XmlWriter writer)

@@ -1,20 +1,24 @@
 namespace Mivenor.Relational.Repository
 {
     /// <summary>
-    /// Holds the lock that forbids lazy loading while a method marked with ForbidLazyLoadingAspect runs.
+    /// Holds the lock that forbids lazy loading while a method marked with ForbidLazyLoadingAspect runs. The lock is
+    /// kept per thread and counts nesting, so it holds until the outermost marked method exits.
     /// </summary>
     public class LazyLoadingProxy
     {
-        public static bool LazyLoadingLocked { get; private set; }
+        [System.ThreadStatic]
+        static int _lockCount;
+
+        public static bool LazyLoadingLocked { get { return _lockCount > 0; } }
 
         public static void LockLazyLoading()
         {
-            LazyLoadingLocked = true;
+            _lockCount++;
         }
 
         public static void ReleaseLazyLoading()
         {
-            LazyLoadingLocked = false;
+            if (_lockCount > 0) _lockCount--;
         }
     }
 }
