@@ -75,10 +75,21 @@ namespace Mivenor.Repository.Tests
         public int TagId { get; set; }
     }
 
+    /// <summary>
+    /// Shapes of a drawing, discriminated by Kind; a shape also links to tags.
+    /// </summary>
     public class Shape
     {
         public int Id { get; set; }
         public string Kind { get; set; }
+        public int DrawingId { get; set; }
+        public IList<Tag> Tags { get; set; }
+    }
+
+    public class Drawing
+    {
+        public int Id { get; set; }
+        public IList<Shape> Shapes { get; set; }
     }
 
     public class Circle : Shape { }

@@ -22,13 +22,16 @@ CREATE TABLE Books (BookId int IDENTITY(1,1) PRIMARY KEY, AuthorId int NOT NULL,
 CREATE TABLE Reviews (ReviewId int IDENTITY(1,1) PRIMARY KEY, BookId int NOT NULL, Stars int NOT NULL)
 CREATE TABLE Tags (TagId int IDENTITY(1,1) PRIMARY KEY, Label nvarchar(50) NULL)
 CREATE TABLE AuthorTags (AuthorId int NOT NULL, TagId int NOT NULL)
-CREATE TABLE Shapes (ShapeId int IDENTITY(1,1) PRIMARY KEY, Kind nvarchar(1) NOT NULL)
+CREATE TABLE Shapes (ShapeId int IDENTITY(1,1) PRIMARY KEY, Kind nvarchar(1) NOT NULL, DrawingId int NOT NULL)
+CREATE TABLE ShapeTags (ShapeId int NOT NULL, TagId int NOT NULL)
+CREATE TABLE Drawings (DrawingId int PRIMARY KEY)
 INSERT INTO Authors (Name) VALUES ('Ann') INSERT INTO Authors (Name) VALUES ('Bob') INSERT INTO Authors (Name) VALUES ('Cid')
 INSERT INTO Books (AuthorId, Title) VALUES (1, 'A1') INSERT INTO Books (AuthorId, Title) VALUES (1, 'A2') INSERT INTO Books (AuthorId, Title) VALUES (2, 'B1')
 INSERT INTO Reviews (BookId, Stars) VALUES (1, 5) INSERT INTO Reviews (BookId, Stars) VALUES (2, 3)
 INSERT INTO Tags (Label) VALUES ('x') INSERT INTO Tags (Label) VALUES ('y')
 INSERT INTO AuthorTags (AuthorId, TagId) VALUES (1, 1) INSERT INTO AuthorTags (AuthorId, TagId) VALUES (1, 2) INSERT INTO AuthorTags (AuthorId, TagId) VALUES (2, 1)
-INSERT INTO Shapes (Kind) VALUES ('C') INSERT INTO Shapes (Kind) VALUES ('S')";
+INSERT INTO Shapes (Kind, DrawingId) VALUES ('C', 1) INSERT INTO Shapes (Kind, DrawingId) VALUES ('S', 1)
+INSERT INTO ShapeTags (ShapeId, TagId) VALUES (1, 1) INSERT INTO ShapeTags (ShapeId, TagId) VALUES (1, 2) INSERT INTO Drawings (DrawingId) VALUES (1)";
 
         public LibraryDatabase()
         {

@@ -83,6 +83,7 @@ namespace Mivenor.Repository.Tests
             var none = _repository.GetInstance(new LoadInstruction<Author>().Where(NameIs("Ann"))
                 .ChildInstruction<Book>(c => c.Where(Criterion.Column("Title", "Books").EqualTo((Literal)"none").ToClause())));
             Assert.True(none.Books == null || none.Books.Count == 0);
+            Assert.Equal(2, _repository.GetInstance(new LoadInstruction<Drawing>().ChildInstruction<Shape>(c => c)).Shapes.Count);
         }
 
         [Fact]
@@ -102,6 +103,9 @@ namespace Mivenor.Repository.Tests
             var authors = _repository.GetCollection(new LoadInstruction<Author>().ConstrainByChildren(true)
                 .ChildInstruction<Book>(c => c.Where(Criterion.Column("Title", "Books").EqualTo((Literal)"B1").ToClause())));
             Assert.Equal(new[] { "Bob" }, Names(authors));
+            var tagged = _repository.GetCollection(new LoadInstruction<Author>().ConstrainByChildren(true)
+                .ChildInstruction<Tag>(c => c.Where(Criterion.Column("Label", "Tags").EqualTo((Literal)"y").ToClause())));
+            Assert.Equal(new[] { "Ann" }, Names(tagged));
         }
 
         [Fact]
@@ -138,6 +142,8 @@ namespace Mivenor.Repository.Tests
             var shapes = _repository.GetCollection(new LoadInstruction<Shape>().OrderBy(Order.By().Ascending("ShapeId", "Shapes")));
             Assert.IsType<Circle>(shapes[0]);
             Assert.IsType<Square>(shapes[1]);
+            var drawn = _repository.GetInstance(new LoadInstruction<Drawing>().ChildInstruction<Shape>(c => c)).Shapes;
+            Assert.IsType<Circle>(drawn.First(s => s.Kind == "C"));
         }
     }
 }

@@ -39,6 +39,10 @@ namespace Mivenor.Repository.Tests
 
             _repository.Persist(new AuthorTag { AuthorId = author.Id, TagId = 2 });
             Assert.Equal(1L, Count("AuthorTags WHERE AuthorId = " + author.Id));
+
+            var square = new Square { Kind = "S" };
+            _repository.Persist(square);
+            Assert.Equal("S", Value("SELECT Kind FROM Shapes WHERE ShapeId = " + square.Id));
         }
 
         [Fact]
@@ -52,6 +56,11 @@ namespace Mivenor.Repository.Tests
 
             _repository.Persist(unchanged);
             Assert.Equal("Cyd", Value("SELECT Name FROM Authors WHERE AuthorId = 3"));
+
+            var circle = _repository.GetInstance<Shape>(1);
+            circle.DrawingId = 2;
+            _repository.Persist(circle);
+            Assert.Equal(1L, Count("Shapes WHERE ShapeId = 1 AND DrawingId = 2"));
         }
 
         [Fact]
@@ -72,6 +81,11 @@ namespace Mivenor.Repository.Tests
             _repository.Delete(new Author { Id = 2, Tags = new List<Tag> { new Tag { TagId = 1 } } }, true);
             Assert.Equal(0L, Count("AuthorTags WHERE AuthorId = 2"));
             Assert.Equal(1L, Count("Tags WHERE TagId = 1"));
+
+            var shape = new Circle { Kind = "C", DrawingId = 9 };
+            _repository.Persist(shape);
+            _repository.Delete(new Drawing { Id = 9, Shapes = new List<Shape> { shape } }, true);
+            Assert.Equal(0L, Count("Shapes WHERE DrawingId = 9"));
         }
 
         [Fact]

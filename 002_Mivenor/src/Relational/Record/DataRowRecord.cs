@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using Mivenor.Relational.Mapping;
 using Mivenor.Relational.Mapping.Interface;
 
 namespace Mivenor.Relational.Record
@@ -24,7 +25,7 @@ namespace Mivenor.Relational.Record
         }
 
         public int FieldCount { get { return _row.Table.Columns.Count; } }
-        public object this[string fieldName] { get { return _row[fieldName]; } set { _row[fieldName] = value; } }
+        public object this[string fieldName] { get { return _row[GetColumnName(fieldName)]; } set { _row[GetColumnName(fieldName)] = value; } }
         public object this[int fieldIndex] { get { return _row[fieldIndex]; } set { _row[fieldIndex] = value; } }
         public object this[IAssignmentPoint point] { get { return _row[GetColumn(point)]; } set { _row[GetColumn(point)] = value; } }
         public List<string> FieldNames { get { return _row.Table.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToList(); } }
@@ -41,6 +42,16 @@ namespace Mivenor.Relational.Record
             return table.Columns[point.Entity + "." + point.Field] ?? table.Columns.Cast<DataColumn>().FirstOrDefault(c =>
                 c.ColumnName.StartsWith(point.Entity) && c.ColumnName.EndsWith("." + point.Field) &&
                 table.TableName.EndsWith(c.ColumnName.Substring(point.Entity.Length, c.ColumnName.Length - point.Entity.Length - point.Field.Length - 1)));
+        }
+
+        /// <summary>
+        /// A name "Entity.Field" is found as an assignment point's column is; any other name stays as given.
+        /// </summary>
+        protected string GetColumnName(string fieldName)
+        {
+            var dot = fieldName.LastIndexOf('.');
+            var column = dot < 0 ? null : GetColumn(new AssignmentPoint(false, fieldName.Substring(0, dot), fieldName.Substring(dot + 1)));
+            return column == null ? fieldName : column.ColumnName;
         }
 
         public List<string> GetContributingSources(IBindingMap map)

@@ -315,7 +315,7 @@ namespace Mivenor.Relational.Repository
                 }
                 else
                 {
-                    return tuples.Select(i => i.Value2);
+                    return tuples.Select(i => i.Value2).Distinct();
                 }
             }
             else return null;

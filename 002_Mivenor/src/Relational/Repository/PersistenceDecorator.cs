@@ -42,7 +42,7 @@ namespace Mivenor.Relational.Repository
         }
 
         public object Instance { get; set; }
-        public Type InstanceType { get { return Instance.GetType(); } }
+        public Type InstanceType { get { return MappedType(Instance.GetType()) ?? Instance.GetType(); } }
         public Guid PersistenceTicket { get; private set; }
 
         public List<Mivenor.Common.Tuple<ITargetRelationship, IPersistable>> Relatives
@@ -74,6 +74,14 @@ namespace Mivenor.Relational.Repository
                 (r.Value1.RelativeProperty == foreignKeyProperty || (r.Value1 is OneToManyRelationship &&
                  ((OneToManyRelationship)r.Value1).Constraints.Any(c => c.Key == foreignKeyProperty || c.Value == foreignKeyProperty))));
             return relative == null ? Guid.Empty : relative.Value2.PersistenceTicket;
+        }
+
+        /// <summary>
+        /// The type, or for a type a discriminator picks, its nearest base type with a map: the map it loads by.
+        /// </summary>
+        private Type MappedType(Type type)
+        {
+            return type == null || _repositoryMapIndex == null || _repositoryMapIndex.HasMap(type) ? type : MappedType(type.BaseType);
         }
 
         #region IPersistenceState

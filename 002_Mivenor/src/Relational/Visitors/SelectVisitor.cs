@@ -42,8 +42,8 @@ namespace Mivenor.Relational.Visitors
             _visited.Add(relative);
             var parentInstruction = _instructions.GetInstructionForType(relative.SubjectType);
             var childInstruction = _instructions.GetInstructionForType(relative.RelativeType);
-            if (relative is OneToManyRelationship && parentInstruction != null && parentInstruction.LimitByChildren && childInstruction != null)
-                ConstrainByChildren(_lastBuilders[relative.SubjectType], (OneToManyRelationship)relative, childInstruction);
+            if (parentInstruction != null && parentInstruction.LimitByChildren && childInstruction != null)
+                ConstrainByChildren(_lastBuilders[relative.SubjectType], relative, childInstruction);
             Add(relative.RelativeType, relative.RelativeProperty);
         }
 
@@ -55,17 +55,25 @@ namespace Mivenor.Relational.Visitors
 
         /// <summary>
         /// Keeps only the parents that have a child matching the child instruction's criteria:
-        /// each parent key must be IN the matching children's foreign keys.
+        /// each parent key must be IN the matching children's foreign keys, or, many-to-many, IN
+        /// the link table's subject column of the link rows joined to the matching children.
         /// </summary>
-        protected void ConstrainByChildren(SelectBuilder parent, OneToManyRelationship relative, ILoadInstruction childInstruction)
+        protected void ConstrainByChildren(SelectBuilder parent, ITargetRelationship relative, ILoadInstruction childInstruction)
         {
             var subjectMap = _maps.GetMap(relative.SubjectType);
             var relativeMap = _maps.GetMap(relative.RelativeType);
-            foreach (var constraint in relative.Constraints)
+            var link = relative is ManyToManyRelationship ? ((ManyToManyRelationship)relative).Container : null;
+            var constraints = link == null ? ((OneToManyRelationship)relative).Constraints : link.SubjectPairs.ToDictionary(p => p.Target, p => p.Source);
+            foreach (var constraint in constraints)
             {
                 var key = subjectMap.GetAssignmentsByTargetField(constraint.Key).First();
-                var foreignKey = relativeMap.GetAssignmentsByTargetField(constraint.Value).First();
-                var children = Select.Query(Table.From(relativeMap.GetRootName()), Column.Column(foreignKey.Source.Field).OwnedBy(foreignKey.Source.Entity));
+                var foreignKey = link == null ? relativeMap.GetAssignmentsByTargetField(constraint.Value).First().Source : new AssignmentPoint(false, link.ContainerName, constraint.Value);
+                var children = Select.Query(Table.From(relativeMap.GetRootName()), Column.Column(foreignKey.Field).OwnedBy(foreignKey.Entity));
+                if (link != null) children.Table.Join(Table.InnerJoin(link.ContainerName).On(new CriteriaClause(link.RelativePairs.Select(p =>
+                {
+                    var childKey = relativeMap.GetAssignmentsByTargetField(p.Target).First().Source;
+                    return (IClause)Criterion.Column(childKey.Field, childKey.Entity).EqualTo(Column.Named(p.Source).OwnedBy(link.ContainerName)).And();
+                }).ToList())));
                 if (childInstruction.Criteria.Count > 0) children.Qualifiers.Add(new Where(childInstruction.Criteria));
                 parent.Constraints.Add(Criterion.Column(key.Source.Field, key.Source.Entity).In(children));
             }
