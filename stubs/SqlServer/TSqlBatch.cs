@@ -164,10 +164,15 @@ namespace SqlServerStandIn
 
         /// <summary>
         /// INSERT, UPDATE or DELETE; an OUTPUT [INSERTED|DELETED].[c], ... INTO @t clause copies the rows' columns
-        /// into the table variable: deleted values before the change, inserted ones after it.
+        /// into the table variable: deleted values before the change, inserted ones after it. An INSERT without a
+        /// column list into a table with an IDENTITY key names the other columns, as SQL Server fills that key itself.
         /// </summary>
         private int Modify(string statement)
         {
+            var into = Regex.Match(statement, @"^\s*INSERT\s+(?:INTO\s+)?\[?(\w+)\]?\s+(?=(?:VALUES|SELECT|OUTPUT)\b)", Options);
+            var columns = into.Success ? Command("SELECT group_concat('[' || name || ']', ', ') FROM pragma_table_info(@table) WHERE pk = 0 AND " +
+                "(SELECT sql FROM sqlite_master WHERE name = @table) LIKE '%AUTOINCREMENT%'", new Dictionary<string, object> {{"@table", into.Groups[1].Value}}).ExecuteScalar() : null;
+            if (columns is string) statement = statement.Insert(into.Length, "(" + columns + ") ");
             var output = Regex.Match(statement, @"\bOUTPUT\s+(.+?)\s+INTO\s+(@\w+)", Options);
             if (!output.Success) return NonQuery(statement);
 

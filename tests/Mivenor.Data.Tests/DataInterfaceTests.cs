@@ -83,8 +83,7 @@ namespace Mivenor.Data.Tests
         {
             var columns = new QueryList().Add(InsertColumn.Named("Name")).Add(InsertColumn.Named("Total"));
             Assert.Equal(1, _db.ExecuteCommand(Insert.Query(Table.From("Orders"), columns, new QueryList().Add((Literal) "a").Add((Literal) 5)), false, null));
-            Assert.Equal(1, _db.ExecuteCommand(Insert.Query(Table.From("Orders"), new QueryList().Add(InsertColumn.Named("Name")).Add(InsertColumn.Named("Total")),
-                new QueryList().Add((Literal) "b").Add((Literal) 7)), true, null));
+            Assert.Equal(1, _db.ExecuteCommand(Insert.Query(Table.From("Orders"), new QueryList().Add((Literal) "b").Add((Literal) 7)), true, null));
 
             var update = new Update(Table.From("Orders"), new QueryList().Add(AssignmentColumn.Named("Total").Set((Literal) 9)),
                 Where.Criteria(Criterion.Column("Name", "Orders").EqualTo((Literal) "a")));
@@ -117,6 +116,7 @@ namespace Mivenor.Data.Tests
                 .Add(Insert.Query(Table.From("Orders"), new QueryList().Add(InsertColumn.Named("Name")), new QueryList().Add((Literal) "x")))
                 .Add(new RaiseError((Literal) "stop", (Literal) 16, (Literal) 1));
 
+            Assert.Throws<DataInterfaceException>(() => _db.ExecuteCommand("SELECT * FROM NoSuchTable", false));
             Assert.Throws<DataInterfaceException>(() => _db.ExecuteCommand(batch(), true, null));
             Assert.Equal(0, _db.GetValue("SELECT COUNT(*) FROM Orders"));
             Assert.Throws<DataInterfaceException>(() => _db.ExecuteCommand(batch(), false, null));
@@ -145,13 +145,14 @@ namespace Mivenor.Data.Tests
             _db.RemoveSet("set");
             Assert.Throws<KeyNotFoundException>(() => _db.GetTable("FirstLines"));
             Assert.Throws<KeyNotFoundException>(() => _db.GetSet("set"));
+            Assert.True(_db.CreateDataSet("again", "Orders", "Lines"));
         }
 
         [Fact]
         public void RegisteredProceduresTakePositionalValues()
         {
             AddOrders();
-            _db.ExecuteCommand("CREATE PROCEDURE OrdersOver @min int, @name nvarchar(50) AS SELECT Name FROM Orders WHERE Total > @min AND Name <> @name", false);
+            _db.ExecuteCommand("CREATE PROCEDURE OrdersOver @min numeric(9,2), @name nvarchar(50) AS SELECT Name FROM Orders WHERE Total > @min AND Name <> @name", false);
             Assert.Throws<DataInterfaceException>(() => _db.GetTable("OrdersOver", "Orders", 0, "b"));
 
             _db.AddProcedure("OrdersOver");

@@ -104,7 +104,7 @@ namespace Mivenor.Query.Tests
 
             var sql = Sql(select);
             Assert.StartsWith("( |SELECT  [Orders.Id]", sql);
-            Assert.EndsWith("|ORDER BY [Orders.Id] ASC ) x", sql);
+            Assert.EndsWith("|WHERE ( [RowNumber] BETWEEN 1 AND 20 ) ) x", sql);
         }
 
         [Fact]
@@ -168,14 +168,22 @@ namespace Mivenor.Query.Tests
             var select = Select.Query(Table.From("Orders"), Column.Named("Id"));
             select.Qualifiers.Add(Where.Criteria(new CriteriaClause(Col("Id", "").EqualTo((Literal)7), Col("Total", "").GreaterThan((Literal)7),
                                                                     Col("Name", "").EqualTo((Literal)"x"), Col("Note", "").NotEqualTo((Literal)DBNull.Value))));
+            var group = new Group();
+            group.ColumnList.Add(Column.Named("Id"));
+            select.Qualifiers.Add(group);
             var insert = Insert.Query(Table.From("Orders"), List(InsertColumn.Named("Name"), InsertColumn.Named("Note")), List((Literal)"x", ((object)null).Literal()));
-            var batch = List(select, insert);
+            var batch = List(Variable.Declare("n", typeof(int)), select, insert);
             var provider = new MSSQL9Provider();
+            var console = Console.Out;
+            var printed = new StringWriter();
+            Console.SetOut(printed);
 
             var parameters = provider.GetParameterizer().Parameterize(batch, provider, null);
 
-            Assert.Equal("|SELECT  [Id] |FROM Orders |WHERE ( [Id] = @param1 AND [Total] > @param1 AND [Name] = @param2 AND [Note] IS NOT NULL ) " +
-                         "|INSERT INTO Orders ([Name], [Note]) | Values(@param2, NULL)", Sql(batch));
+            Console.SetOut(console);
+            Assert.Equal("", printed.ToString());
+            Assert.Equal("|DECLARE @n      int |SELECT  [Id] |FROM Orders |WHERE ( [Id] = @param1 AND [Total] > @param1 AND [Name] = @param2 AND [Note] IS NOT NULL ) " +
+                         "GROUP BY [Id] |INSERT INTO Orders ([Name], [Note]) | Values(@param2, NULL)", Sql(batch));
             Assert.Equal(new object[] { "@param1", 7, "@param2", "x" }, parameters.SelectMany(p => new[] { p.ParameterName, p.Value }));
         }
 

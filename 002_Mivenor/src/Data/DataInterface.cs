@@ -308,8 +308,18 @@ namespace Mivenor.Data
             return _tables[tableName].Rows.Count;
         }
 
+        /// <summary>
+        /// The set lets go of its tables, with the relations and keys between them, so they can join another set.
+        /// </summary>
         public void RemoveSet(string datasetName)
         {
+            DataSet set;
+            if (_sets.TryGetValue(datasetName, out set))
+            {
+                foreach (DataRelation relation in set.Relations) relation.ChildTable.Constraints.Remove(relation.ChildKeyConstraint);
+                set.Relations.Clear();
+                set.Tables.Clear();
+            }
             _sets.Remove(datasetName);
         }
 

@@ -370,6 +370,8 @@ namespace Mivenor.Data
                 if (useTransactionScope)
                     AbortTransaction();
 
+                connection.Close();
+
                 // Provider error code 14 is mapped to a ConcurrencyException. The exception
                 // message is stored as its Table value.
                 if (_provider.GetErrorCodeFromDbException(dbex) == 14)
@@ -378,7 +380,6 @@ namespace Mivenor.Data
                 }
                 else
                 {
-                    // Unlike the general catch, database errors leave the connection open.
                     DataInterfaceException exception = GetException(dbex);
                     throw exception;
                 }

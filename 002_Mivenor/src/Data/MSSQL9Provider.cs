@@ -70,11 +70,11 @@ namespace Mivenor.Data
         }
 
         /// <summary>
-        /// dbType is a T-SQL type name such as int or nvarchar.
+        /// dbType is a T-SQL type name such as int or nvarchar; numeric is SqlDbType's Decimal.
         /// </summary>
         public IDbDataParameter GetParameter(string name, object value, string dbType, ParameterDirection direction)
         {
-            return new SqlParameter(name, (SqlDbType) Enum.Parse(typeof(SqlDbType), dbType, true)) { Value = value ?? DBNull.Value, Direction = direction };
+            return new SqlParameter(name, (SqlDbType) Enum.Parse(typeof(SqlDbType), Regex.Replace(dbType, "^numeric$", "Decimal", RegexOptions.IgnoreCase), true)) { Value = value ?? DBNull.Value, Direction = direction };
         }
 
         /// <summary>

@@ -377,8 +377,9 @@ namespace Mivenor.Data
 			{
 				// The page is rebuilt into an outer select over a numbered derived table, so the
 				// columns and FROM below come from the rewritten object and not from the one
-				// passed in.
+				// passed in. An aliased page is itself a derived table, which takes no ORDER BY.
 				select = v.PageSelect(select, page);
+				if ( alias != "" ) select.Qualifiers.RemoveAll(o => o is Order);
                 builder.AppendFormat("\r\nSELECT {0} {1}",
 					select.TopClause == null ? "" : v.Translate(select.TopClause),
 					v.Translate(select.ColumnList));

@@ -39,9 +39,11 @@ namespace Mivenor.Data
 														{ typeof(Function)         , ProcessFunction               },
 														{ typeof(Greater)          , ProcessGreater                },
 														{ typeof(GreaterOrEqual)   , ProcessGreaterOrEqual         },
+														{ typeof(Group)            , ProcessGroup                  },
 														{ typeof(IfBlock)          , ProcessIfBlock                },
 														{ typeof(In)               , ProcessIn                     },
 														{ typeof(Insert)           , ProcessInsert                 },
+														{ typeof(InsertColumn)     , ProcessInsertColumn           },
 														{ typeof(Less)             , ProcessLess                   },
 														{ typeof(LessOrEqual)      , ProcessLessOrEqual            },
 														{ typeof(Like)             , ProcessLike                   },
@@ -95,9 +97,9 @@ namespace Mivenor.Data
 		}
 
 		/// <summary>
-		/// Any failure in a visitor, including an unregistered type or a null node, is written to
-		/// the console and yields null instead of throwing, so callers that assign the result may
-		/// overwrite a node with null.
+		/// Visitors skip absent optional nodes. Any failure in a visitor, including an unregistered
+		/// type, is written to the console and yields null instead of throwing, so callers that
+		/// assign the result may overwrite a node with null.
 		/// </summary>
 		public IQueryObject Process(IQueryObject queryObject)
 		{
@@ -193,6 +195,12 @@ namespace Mivenor.Data
 			return o;
 		}
 
+		public static IQueryObject ProcessGroup(IQueryObject queryObject, Parameterizer parameterizer)
+		{
+			var o = queryObject as Group;
+			return o;
+		}
+
 		public static IQueryObject ProcessIfBlock(IQueryObject queryObject, Parameterizer parameterizer)
 		{
 			var o = queryObject as IfBlock;
@@ -226,7 +234,13 @@ namespace Mivenor.Data
 				o.InsertValues.Clear();		
 				o.InsertValues.AddRange(result as QueryList);
 			}			
-			parameterizer.Process(o.SelectQuery);
+			if (o.SelectQuery != null) parameterizer.Process(o.SelectQuery);
+			return o;
+		}
+
+		public static IQueryObject ProcessInsertColumn(IQueryObject queryObject, Parameterizer parameterizer)
+		{
+			var o = queryObject as InsertColumn;
 			return o;
 		}
 
@@ -390,7 +404,8 @@ namespace Mivenor.Data
 		public static IQueryObject ProcessVariable(IQueryObject queryObject, Parameterizer parameterizer)
 		{
 			var o = queryObject as Variable;
-			o.Value = parameterizer.Process(o.Value);
+			// A declaration or a reference has no value.
+			if (o.Value != null) o.Value = parameterizer.Process(o.Value);
 			return o;
 		}
 
