@@ -64,6 +64,7 @@ namespace Mivenor.Repository.Tests
         public int TagId { get; set; }
         public string Label { get; set; }
         public IList<Author> Authors { get; set; }
+        public IList<Shape> Shapes { get; set; }
     }
 
     /// <summary>

@@ -87,6 +87,14 @@ namespace Mivenor.Repository.Tests
         }
 
         [Fact]
+        public void ChildInstructionsGoOnPastAManyToManyRelative()
+        {
+            var x = _repository.GetInstance(new LoadInstruction<Tag>().Where(Criterion.Column("Label", "Tags").EqualTo((Literal)"x").ToClause())
+                .ChildInstruction<Author>(a => a.ChildInstruction<Book>(b => b)));
+            Assert.Equal(new[] { "A1", "A2", "B1" }, x.Authors.SelectMany(a => a.Books).Select(b => b.Title).OrderBy(t => t));
+        }
+
+        [Fact]
         public void EagerLoadBindsEveryRelativeAndLimitRecursionStopsIt()
         {
             var ann = _repository.GetInstance(new LoadInstruction<Author>().Where(NameIs("Ann")).EagerLoad());

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
 using Mivenor.Data;
+using Mivenor.Relational.Provider;
 using Mivenor.Relational.Repository;
 using Xunit;
 
@@ -89,6 +90,19 @@ namespace Mivenor.Repository.Tests
         }
 
         [Fact]
+        public void RecursiveDeleteRemovesEachOwnedChildThatAManyToManyRelativeLinksBackTo()
+        {
+            var tag = new Tag { Label = "back" };
+            var shapes = new List<Shape> { new Circle { Kind = "C", DrawingId = 8, Tags = new StatefulList<Tag> { tag } },
+                                           new Square { Kind = "S", DrawingId = 8, Tags = new StatefulList<Tag> { tag } } };
+            shapes.ForEach(s => _repository.Persist(s));
+            tag.Shapes = shapes;
+            _repository.Delete(new Drawing { Id = 8, Shapes = shapes }, true);
+            Assert.Equal(0L, Count("Shapes WHERE DrawingId = 8") + Count("ShapeTags WHERE TagId = " + tag.TagId));
+            Assert.Equal(1L, Count("Tags WHERE TagId = " + tag.TagId));
+        }
+
+        [Fact]
         public void PersistWritesTheLinksAddedToAndRemovedFromTheListGetRelativesReturned()
         {
             var ann = _repository.GetInstance<Author>(1);
@@ -99,6 +113,16 @@ namespace Mivenor.Repository.Tests
 
             Assert.Equal(new[] { "y", "z" }, _repository.GetRelatives<Tag, Author>(ann).Select(t => t.Label).OrderBy(l => l));
             Assert.Equal(1L, Count("AuthorTags WHERE AuthorId = 1 AND TagId = " + ann.Tags.Single(t => t.Label == "z").TagId));
+        }
+
+        [Fact]
+        public void PersistWritesALinkRecordedOnBothSidesOnce()
+        {
+            var author = new Author { Name = "Both", Tags = new StatefulList<Tag>() };
+            var tag = new Tag { Label = "both", Authors = new StatefulList<Author> { author } };
+            author.Tags.Add(tag);
+            _repository.Persist(author);
+            Assert.Equal(1L, Count("AuthorTags WHERE AuthorId = " + author.Id + " AND TagId = " + tag.TagId));
         }
 
         [Fact]

@@ -267,6 +267,8 @@ namespace Mivenor.Relational.Repository
                                 // Unlike the one-to-many case, this add is neither name-checked
                                 // nor caught, so a duplicate relation name throws.
                                 set.Relations.Add(relationName, parentColumns, childColumns, false);
+
+                                ConstructDataSet(relationship.RelativeType, relationship.RelativeProperty, set);
                             }
                         }
                     }

@@ -8,8 +8,6 @@ using Mivenor.Relational.Builders;
 using Mivenor.Relational.Mapping;
 using Mivenor.Relational.Mapping.Index;
 using Mivenor.Relational.Repository;
-using Mivenor.Relational.Visitors;
-using Mivenor.Extensions;
 
 namespace Mivenor.Relational.UnitOfWork
 {
@@ -37,16 +35,12 @@ namespace Mivenor.Relational.UnitOfWork
 
         public void Execute()
         {
-            var collector = new PersistableCollector();
-            var root = PersistenceDecorator.Create(_instance, _repositoryMapIndex);
-            if (_recursive) root.GetNavigator(_repositoryMapIndex).Accept(collector);
-            else collector.Visit(root, null);
-
-            var targets = new List<IPersistable>();
-            foreach (var visit in collector.Visits)
-                if (visit.Value2 == null || (targets.Contains(visit.Value2) &&
-                    !(visit.Value2.Relatives.First(r => r.Value2 == visit.Value1).Value1 is ManyToManyRelationship)))
-                    targets.Add(visit.Value1);
+            // The root and, when recursive, every object that it or another target holds one-to-many, however the
+            // graph otherwise reaches it; each is listed after its holder, so the reversed list deletes children first.
+            var targets = new List<IPersistable> { PersistenceDecorator.Create(_instance, _repositoryMapIndex) };
+            for (var i = 0; _recursive && i < targets.Count; i++)
+                foreach (var relative in targets[i].Relatives.Where(r => !(r.Value1 is ManyToManyRelationship)).Select(r => r.Value2))
+                    if (!targets.Any(t => ReferenceEquals(t.Instance, relative.Instance))) targets.Add(relative);
             targets.Reverse();
 
             var statements = new QueryList();

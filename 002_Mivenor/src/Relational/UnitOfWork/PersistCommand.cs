@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using Mivenor.Common.Reflection;
 using Mivenor.Data;
@@ -60,7 +62,8 @@ namespace Mivenor.Relational.UnitOfWork
                 .OfType<OneToManyRelationship>().Where(r => r.RelativeType.IsAssignableFrom(v.Value1.InstanceType)).SelectMany(r => r.Constraints)
                 .ForEach(c => accessor.Write(v.Value1.Instance, c.Value, Reflector.Read(v.Value2.Instance, c.Key))));
 
-            var links = collector.Visits.SelectMany(v => GetLinkChanges(v.Value1)).ToQueryList();
+            var linked = new HashSet<string>();
+            var links = collector.Visits.SelectMany(v => GetLinkChanges(v.Value1, linked)).ToQueryList();
             if (links.Count > 0) _dataInterface.ExecuteCommand(links, _useTransaction, _repositoryMapIndex);
 
             collector.Visits.ForEach(v =>
@@ -76,9 +79,10 @@ namespace Mivenor.Relational.UnitOfWork
 
         /// <summary>
         /// Link-table inserts for the relatives added to the object's many-to-many collections and deletes for
-        /// those removed.
+        /// those removed. A pair already in <paramref name="linked"/>, as when both sides record the link, is
+        /// inserted once.
         /// </summary>
-        private QueryList GetLinkChanges(IPersistable persistable)
+        private QueryList GetLinkChanges(IPersistable persistable, HashSet<string> linked)
         {
             var links = new QueryList();
             foreach (var relationship in _repositoryMapIndex.GetMap(persistable.InstanceType).Relationships.OfType<ManyToManyRelationship>())
@@ -88,7 +92,9 @@ namespace Mivenor.Relational.UnitOfWork
                 var container = relationship.Container;
                 var pairs = container.SubjectPairs.Select(p => new { p.Source, p.Target, Subject = true })
                     .Concat(container.RelativePairs.Select(p => new { p.Source, p.Target, Subject = false })).ToList();
-                links.AddRange(changes.GetAddedRelatives().Select(relative => (IQueryObject)Insert.Query(Table.From(container.ContainerName),
+                links.AddRange(changes.GetAddedRelatives().Where(relative => linked.Add(container.ContainerName + String.Join(",", pairs
+                    .Select(p => p.Source + "=" + Reflector.Read(p.Subject ? persistable.Instance : relative, p.Target)).OrderBy(p => p))))
+                    .Select(relative => (IQueryObject)Insert.Query(Table.From(container.ContainerName),
                     pairs.Select(p => ColumnContainer<InsertColumn>.Column(p.Source)).ToQueryList(),
                     pairs.Select(p => Reflector.Read(p.Subject ? persistable.Instance : relative, p.Target).Literal()).ToQueryList())));
                 links.AddRange(changes.GetRemovedRelatives().Select(relative => (IQueryObject)new Delete(Table.From(container.ContainerName),

@@ -6,7 +6,7 @@ namespace Mivenor.Relational.Visitors
 {
     /// <summary>
     /// Collects the (target, parent) pairs of a graph walk in visiting order: parents before their relatives.
-    /// Persisting runs the list forwards, deleting runs it backwards so children go first.
+    /// Persisting runs the list forwards.
     /// </summary>
     public class PersistableCollector : IPersistableVisitor
     {
