@@ -90,8 +90,10 @@ namespace Mivenor.Repository.Tests
         public void ChildInstructionsGoOnPastAManyToManyRelative()
         {
             var x = _repository.GetInstance(new LoadInstruction<Tag>().Where(Criterion.Column("Label", "Tags").EqualTo((Literal)"x").ToClause())
-                .ChildInstruction<Author>(a => a.ChildInstruction<Book>(b => b)));
-            Assert.Equal(new[] { "A1", "A2", "B1" }, x.Authors.SelectMany(a => a.Books).Select(b => b.Title).OrderBy(t => t));
+                .ChildInstruction<Author>(a => a.ChildInstruction<Book>(b => b.ChildInstruction<Review>(r => r))));
+            var books = x.Authors.SelectMany(a => a.Books);
+            Assert.Equal(new[] { "A1", "A2", "B1" }, books.Select(b => b.Title).OrderBy(t => t));
+            Assert.Equal(new[] { 3, 4, 5 }, books.Select(b => b.Reviews.Single().Stars).OrderBy(s => s));
         }
 
         [Fact]

@@ -303,9 +303,9 @@ namespace Mivenor.Relational.Repository
                    return Mivenor.Common.Tuple.Create<IRecord, object>(r, _instanceDictionary[lookup]);
                });
 
-                // Once a type is on the stack its instances are not descended into again, which
-                // stops infinite recursion on cycles. The tuples are re-evaluated lazily, but the
-                // dictionary lookup returns the same instances each time.
+                // The stack holds the types on the path from the root to this instance; a type on it
+                // is not descended into again, which stops infinite recursion on cycles. The tuples
+                // are re-evaluated lazily, but the dictionary lookup returns the same instances each time.
                 if (!inheritenceStack.Contains(domainType))
                     tuples.ForEach(i => PopulateChildProperties(i.Value2, domainType, i.Value1, inheritenceStack));
 
@@ -337,6 +337,7 @@ namespace Mivenor.Relational.Repository
             inheritenceStack.Add(type);
             var relatives = QueryBuilderHelper.GetRelatives(this.RepositoryMapIndex, type);
             relatives.ForEach(p => _dynamicAccessor.Write(instance, p.RelativeProperty, GetChildPropertyValue(type, p.RelativeType, record, p.RelativeProperty, inheritenceStack)));
+            inheritenceStack.RemoveAt(inheritenceStack.Count - 1);
             // Returns the binder itself, not the instance.
             return this;
         }
