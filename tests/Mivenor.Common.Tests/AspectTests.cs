@@ -16,6 +16,9 @@ namespace Mivenor.Common.Tests
             [ArgumentCheckAspect]
             public string Greet(string name, int times) { return name; }
 
+            [ArgumentCheckAspect]
+            public bool TryGreet(string name, out string greeting) { greeting = name; return true; }
+
             [ForbidLazyLoadingAspect]
             public void Report() { }
         }
@@ -66,6 +69,12 @@ namespace Mivenor.Common.Tests
             var ex2 = Assert.Throws<ArgumentNullException>(() => check.OnEntry(new MethodExecutionEventArgs(count, null, new object[] { null })));
             Assert.Contains("filter", ex2.Message);
             Assert.Contains(typeof(Orders).FullName + ".Count", ex2.Message);
+
+            var tryGreet = typeof(Greeter).GetMethod("TryGreet");
+            var outCheck = (OnMethodBoundaryAspect) Provide(tryGreet).Single().Value;
+            outCheck.OnEntry(new MethodExecutionEventArgs(tryGreet, new Greeter(), new object[] { "Ann", null }));
+            var ex3 = Assert.Throws<ArgumentNullException>(() => outCheck.OnEntry(new MethodExecutionEventArgs(tryGreet, new Greeter(), new object[] { null, null })));
+            Assert.DoesNotContain("greeting", ex3.Message);
         }
 
         [Fact]

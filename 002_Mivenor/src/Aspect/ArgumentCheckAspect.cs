@@ -30,9 +30,9 @@ namespace Mivenor.Aspect
                 {
                     ParameterInfo[] parameters = eventArgs.Method.GetParameters();
                     // Pairs parameters with arguments in order, so parameter names match the
-                    // argument positions.
+                    // argument positions. An out argument is null on entry, so it is not checked.
                     Dictionary<ParameterInfo, object> paramAndArg = parameters.Zip( arguments );
-                    var nullArguments = paramAndArg.Where( p => p.Value == null );
+                    var nullArguments = paramAndArg.Where( p => p.Value == null && !p.Key.IsOut );
                     if ( nullArguments.Count() > 0 )
                     {
                         // For static methods there is no instance, so the reflected type names the

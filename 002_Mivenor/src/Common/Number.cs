@@ -42,18 +42,18 @@ namespace Mivenor.Common
         {
             get
             {
-                string val = ToString();
+                string val = ToString(CultureInfo.InvariantCulture);
 
                 // IsDecimal relies on every field other than the active one being zero. A leftover
                 // integer field makes it return false whatever the active value is.
                 if (_short + _integer + _long == 0)
                 {
-                    // The test runs on ToString output, so it sees the current culture's
-                    // separator, and only a period matches. For example, 2.5 prints as "2.5" and
-                    // matches, and 0.05 matches through the leading-zeros branch. 3.0 prints as
-                    // "3" and does not match, and neither does 1E-07 in exponent form.
+                    // The test runs on the invariant culture's output, whatever the current
+                    // culture. For example, 2.5 prints as "2.5" and matches, and 0.05 matches
+                    // through the leading-zeros branch. 3.0 prints as "3" and does not match, and
+                    // 1E-07 matches through its negative exponent.
                     return Regex.IsMatch(val, 
-                        @"\d+(?=[.]((0+[1-9]+)|([1-9]+)))");
+                        @"\d+(?=[.]((0+[1-9]+)|([1-9]+)))|E-");
                 }
                 return false;
             }
@@ -298,7 +298,7 @@ namespace Mivenor.Common
         public short ToInt16(IFormatProvider provider)
         {
             GetValue<short>();
-            // GetValue has just filled this field. If the value is above short.MaxValue, GetValue
+            // GetValue has just filled this field. If the value is outside short's range, GetValue
             // throws InvalidCastException before this line is reached.
             return _short;
 
@@ -597,17 +597,17 @@ namespace Mivenor.Common
         /// <param name="number">The number.</param>
         private static void SetDecimalScale(ref Number number, double value)
         {
-            // Only a value whose text shows a fractional part stays floating point. Whole results
-            // such as 3.0 go to the integer path through a truncating cast to long.
-            if (((Number)value).IsDecimal)
+            // Only a value with a fractional part, or one a long cannot hold, stays floating
+            // point. Whole results such as 3.0 go to the integer path through a cast to long.
+            if (((Number)value).IsDecimal || value != (long)value)
             {
                 // The branches run from the narrowest range to the widest. decimal.MaxValue is
                 // about 7.9e28, well below float.MaxValue at about 3.4e38.
-                if (value < Convert.ToDouble(decimal.MaxValue))
+                if (Math.Abs(value) < Convert.ToDouble(decimal.MaxValue))
                 {
                     number.@decimal = (decimal)value;
                 }
-                else if (value < float.MaxValue)
+                else if (Math.Abs(value) < float.MaxValue)
                 {
                     number.single = (float)value;
                 }
@@ -720,7 +720,7 @@ namespace Mivenor.Common
             switch (newType.Name)
             {
                 case "Int16":
-                    if (short.MaxValue < _integer)
+                    if (short.MaxValue < _integer || _integer < short.MinValue)
                         throw CreateInvalidException(newType, this);
                     _short = (short)_integer;
                     break;
@@ -751,12 +751,12 @@ namespace Mivenor.Common
             switch (newType.Name)
             {
                 case "Int16":
-                    if (short.MaxValue < _long)
+                    if (short.MaxValue < _long || _long < short.MinValue)
                         throw CreateInvalidException(newType, this);
                     _short = (short)_long;
                     break;
                 case "Int32":
-                    if (int.MaxValue < _long)
+                    if (int.MaxValue < _long || _long < int.MinValue)
                         throw CreateInvalidException(newType, this);
                    _integer = (int)_long;
                     break;
@@ -785,17 +785,17 @@ namespace Mivenor.Common
             {
                 case "Int16":
                     // The cast drops any fractional part without an exception, so 2.7 becomes 2.
-                    if (short.MaxValue < _single)
+                    if (short.MaxValue < _single || _single < short.MinValue)
                         throw CreateInvalidException(newType, this);
                     _short = (short)_single;
                     break;
                 case "Int32":
-                    if (int.MaxValue < _single)
+                    if (int.MaxValue < _single || _single < int.MinValue)
                         throw CreateInvalidException(newType, this);
                     _integer = (int)_single;
                     break;
                 case "Int64":
-                    if (long.MaxValue < _single)
+                    if (long.MaxValue < _single || _single < long.MinValue)
                         throw CreateInvalidException(newType, this);
                     _long = (long)_single;
                     break;
@@ -822,22 +822,22 @@ namespace Mivenor.Common
             switch (newType.Name)
             {
                 case "Int16":
-                    if (short.MaxValue < _double)
+                    if (short.MaxValue < _double || _double < short.MinValue)
                         throw CreateInvalidException(newType, this);
                     _short = (short)_double;
                     break;
                 case "Int32":
-                    if (int.MaxValue < _double)
+                    if (int.MaxValue < _double || _double < int.MinValue)
                         throw CreateInvalidException(newType, this);
                     _integer = (int)_double;
                     break;
                 case "Int64":
-                    if (long.MaxValue < _double)
+                    if (long.MaxValue < _double || _double < long.MinValue)
                         throw CreateInvalidException(newType, this);
                     _long = (long)_double;
                     break;
                 case "Single":
-                    if (float.MaxValue < _double)
+                    if (float.MaxValue < _double || _double < float.MinValue)
                         throw CreateInvalidException(newType, this);
                     _single = (float)_double;
                     break;
@@ -1162,7 +1162,7 @@ namespace Mivenor.Common
             // Equality goes through CompareTo, so it holds across types. A short 5 equals a double
             // 5.0, because the short is converted to double before comparing. Boxed primitives are
             // accepted as the argument as well.
-            return 0 == this.CompareTo(number);
+            return number != null && 0 == this.CompareTo(number);
         }
 
         /// <summary>
@@ -1173,20 +1173,22 @@ namespace Mivenor.Common
         /// </returns>
         public override int GetHashCode()
         {
+            // Every type hashes its value as a float, so that numbers Equals finds equal across
+            // types, such as a short 5 and a double 5.0, hash alike.
             switch (_activeType.Name)
             {
                 case "Int16":
-                    return _short.GetHashCode();
+                    return ((float)_short).GetHashCode();
                 case "Int32":
-                    return _integer.GetHashCode();
+                    return ((float)_integer).GetHashCode();
                 case "Int64":
-                    return _long.GetHashCode();
+                    return ((float)_long).GetHashCode();
                 case "Single":
                     return _single.GetHashCode();
                 case "Double":
-                    return _double.GetHashCode();
+                    return ((float)_double).GetHashCode();
                 case "Decimal":
-                    return _decimal.GetHashCode();
+                    return ((float)_decimal).GetHashCode();
                 default:
                     return base.GetHashCode();
             }

@@ -68,7 +68,7 @@ namespace Mivenor.Common
 			},
 			{ typeof(long), new Dictionary<Type,Func<Type, object, object>>
 				{
-					{ typeof(Enum), (t, o) => Enum.ToObject(t, Convert.ChangeType(o, typeof(int))) }
+					{ typeof(Enum), (t, o) => Enum.ToObject(t, Convert.ChangeType(o, Enum.GetUnderlyingType(t))) }
 				}
 			},
 			{ typeof(byte), new Dictionary<Type,Func<Type, object, object>>

@@ -10,8 +10,7 @@ namespace Mivenor.Extensions
 		/// </summary>
 		public static K GetKeyForValue<K, V>(this IDictionary<K, V> dictionary, V value)
 		{
-			// A null stored value throws here, because Equals is called on it.
-			return dictionary.FirstOrDefault(kvp => kvp.Value.Equals(value)).Key;
+			return dictionary.FirstOrDefault(kvp => Equals(kvp.Value, value)).Key;
 		}
 	}
 }
