@@ -38,10 +38,13 @@ namespace Mivenor.Common.Tests
             LogManager.LogError(ex, Severities.Moderate, "failed {0}", "x");
             LogManager.LogError("asm", "cls", "Load", Severities.Critical, "text", "id {0}", "7");
             LogManager.LogError("asm", "cls", "Load", Severities.Critical, "text", "id {0}", "7");
+            LogManager.LogError(new Exception("outer", new Exception("no {key}")));
+            LogManager.LogError("asm", "cls", "Drop", Severities.High, "text", null);
 
-            Assert.Equal(new[] { "Save:Low", "Null:Low", "Null:High", "Null:Moderate", "Load:Critical" }, recorder.Rows);
-            Assert.Equal(new[] { "CommonTests", "Null", "Null", "Null", "CommonTests" }, handled);
-            Assert.Equal(new[] { "Low;CommonTests;Save;", "Low;Null;Null;inner", "High;Null;Null;inner", "Moderate;Null;Null;failed x", "Critical;CommonTests;Load;id 7" },
+            Assert.Equal(new[] { "Save:Low", "Null:Low", "Null:High", "Null:Moderate", "Load:Critical", "Null:Low", "Drop:High" }, recorder.Rows);
+            Assert.Equal(new[] { "CommonTests", "Null", "Null", "Null", "CommonTests", "Null", "CommonTests" }, handled);
+            Assert.Equal(new[] { "Low;CommonTests;Save;", "Low;Null;Null;inner", "High;Null;Null;inner", "Moderate;Null;Null;failed x", "Critical;CommonTests;Load;id 7",
+                                 "Low;Null;Null;no {key}", "High;CommonTests;Drop;" },
                 File.ReadAllLines(Path.Combine("logs", "configured_0.log")));
             Assert.True(File.Exists(Path.Combine("logs", "b", "errorLog_0.log")) && File.Exists(Path.Combine("logs", "c", "errorLog_0.log")));
         }
@@ -51,6 +54,8 @@ namespace Mivenor.Common.Tests
             var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             var adapter = new TextLogAdapter();
             adapter.LoadConfiguration(XElement.Parse("<c><path>" + dir + "</path><fieldList><f>method</f><f>exceptionText</f></fieldList>" + configuration + "</c>"));
+            // A file of the same base name that is none of the adapter's numbered files.
+            File.WriteAllText(Path.Combine(dir, "errorLog.log"), "");
             for (int i = 0; i < severities.Length; i++)
                 adapter.LogError("machine", "user", "app", "asm", "cls", "M" + i, severities[i], new string('x', 1500), "");
             var files = Enumerable.Range(0, 3).Select(i => Path.Combine(dir, "errorLog_" + i + ".log")).TakeWhile(File.Exists);

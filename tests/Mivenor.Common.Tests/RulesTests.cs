@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Mivenor.Common;
 using Mivenor.Rules;
 using Xunit;
@@ -49,13 +50,19 @@ namespace Mivenor.Common.Tests
         }
 
         [Fact]
-        public void MathExpressionEvaluatesBracketsPowersAndScientificNotation()
+        public async Task MathExpressionEvaluatesBracketsPowersAndScientificNotation()
         {
             Assert.Equal(14, (int) MathExpression.Evaluate("2*(3+4)"));
             Assert.Equal(17, (int) MathExpression.Evaluate("1+2^(1+3)"));
             Assert.Equal(2.4, (double) MathExpression.Evaluate("(10-4)/2.5"), 6);
             Assert.Equal(300, (double) MathExpression.Evaluate("1.5e2*2"), 6);
             Assert.Equal(-6, (int) MathExpression.Evaluate("-2*3"));
+            Assert.Equal(-6, (int) MathExpression.Evaluate("2*-3"));
+            Assert.Equal(-3, (int) MathExpression.Evaluate("6/(-2)"));
+            Assert.Equal(7, (int) MathExpression.Evaluate("5-(-2)"));
+            var runs = Task.WhenAll(new[] { "1-(-2)+3-(-4)", "2**3", "1++2" }.Select(e => Task.Run(() => MathExpression.Evaluate(e))));
+            Assert.Same(runs, await Task.WhenAny(runs, Task.Delay(5000)));
+            Assert.Equal(new[] { 10, 0, 0 }, (await runs).Select(n => (int) n));
             Assert.True(MathExpression.IsNumeric("-1.5e3"));
             Assert.False(MathExpression.IsNumeric("12abc"));
         }

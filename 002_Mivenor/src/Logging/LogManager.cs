@@ -49,10 +49,11 @@ namespace Mivenor.Logging
         public static void LogError(Exception ex)
         {
             // When there is no TargetSite, the literal text "Null" is logged for the assembly,
-            // type and method.
+            // type and method. The inner message goes on as a format string, so its braces are
+            // escaped.
             InvokeHandlers(ex.Source ?? "Null", ex.TargetSite != null ? ex.TargetSite.Module.Assembly.FullName : "Null", 
                 ex.TargetSite != null ? ex.TargetSite.DeclaringType.FullName : "Null", 
-                ex.TargetSite != null ? ex.TargetSite.Name : "Null", Severities.Low, ex.ToString(), ex.InnerException != null ? ex.InnerException.Message : "Null");
+                ex.TargetSite != null ? ex.TargetSite.Name : "Null", Severities.Low, ex.ToString(), ex.InnerException != null ? ex.InnerException.Message.Replace("{", "{{").Replace("}", "}}") : "Null");
         }
 
         /// <summary>
@@ -64,7 +65,7 @@ namespace Mivenor.Logging
         {
             InvokeHandlers(ex.Source ?? "Null", ex.TargetSite != null ? ex.TargetSite.Module.Assembly.FullName : "Null", 
                 ex.TargetSite != null ? ex.TargetSite.DeclaringType.FullName : "Null", 
-                ex.TargetSite != null ? ex.TargetSite.Name : "Null", severity, ex.ToString(), ex.InnerException != null ? ex.InnerException.Message : "Null");
+                ex.TargetSite != null ? ex.TargetSite.Name : "Null", severity, ex.ToString(), ex.InnerException != null ? ex.InnerException.Message.Replace("{", "{{").Replace("}", "}}") : "Null");
         }
 
         /// <summary>
@@ -110,7 +111,7 @@ namespace Mivenor.Logging
         /// <param name="messageParameters">Optional message parameters</param>
         public static void LogError(string assembly, string className, string method, Severities severity, string exceptionText, string errorMessage, params string[] messageParameters)
         {
-            InvokeHandlers(null, assembly, className, method, severity, exceptionText, errorMessage, messageParameters);
+            InvokeHandlers(null, assembly, className, method, severity, exceptionText, errorMessage ?? "", messageParameters);
         }
 
         /// <summary>
@@ -149,6 +150,9 @@ namespace Mivenor.Logging
                 return;
 
             _applicationName = section.Application;
+            // Set before the adapters load, so one that fails is not retried and the earlier ones
+            // are not registered again.
+            _initialized = true;
 
             foreach (LogAdapterElement element in section.LogAdapters)
             {
@@ -161,10 +165,6 @@ namespace Mivenor.Logging
                 adapter.LoadConfiguration(element.ConfigurationXml);
                 RegisterLogAdapter(adapter);
             }
-
-            // This is set only after all adapters load. If one fails, the next log call registers
-            // the earlier adapters again.
-            _initialized = true;
         }
 
         /// <summary>
@@ -188,11 +188,13 @@ namespace Mivenor.Logging
             {
                 //If this is the first invocation of the method, load all log providers
 
-                if (!_initialized)
+                // Concurrent first calls wait here, so the adapters register once.
+                lock (_adapters)
                 {
-                    // Initialization is not synchronized. Concurrent first calls can register the
-                    // adapters twice.
-                    Initialize();
+                    if (!_initialized)
+                    {
+                        Initialize();
+                    }
                 }
 
                 //create a new LogDetail for comparison against the last LogDetail.

@@ -133,9 +133,9 @@ namespace Mivenor.Logging
             get
             {
                 var directory = new DirectoryInfo(Path);
-                // The pattern has no underscore, so other files that begin with FileName and share
-                // the extension are counted too.
-                var listings = directory.GetFiles(string.Format("{0}*.{1}", FileName, Extension), SearchOption.TopDirectoryOnly);
+                // The underscore keeps files that only begin with FileName, such as FileName.log,
+                // out of the count.
+                var listings = directory.GetFiles(string.Format("{0}_*.{1}", FileName, Extension), SearchOption.TopDirectoryOnly);
 
                 if (listings.Length == 0)
                     return 0;
@@ -178,7 +178,7 @@ namespace Mivenor.Logging
         }
 
         /// <summary>
-        /// Always returns true, even when the directory cannot be created.
+        /// Returns false when the directory cannot be created.
         /// </summary>
         public bool LoadConfiguration(XElement xml)
         {
@@ -193,9 +193,8 @@ namespace Mivenor.Logging
                 }
                 catch (Exception ex)
                 {
-                    // Failures are only written to the console; a later write to the missing
-                    // directory will throw.
                     Console.WriteLine(ex);
+                    return false;
                 }
             }
 

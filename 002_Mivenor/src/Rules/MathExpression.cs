@@ -48,11 +48,12 @@ namespace Mivenor.Rules
 				// Spaces are removed so the operand and operator patterns below can assume
 				// adjacent tokens.
 				Expression = Expression.Replace(" ", "");
-				// Matches one numeric literal, with an optional leading minus at the very start.
+				// Matches one numeric literal, with an optional leading minus at the very start or
+				// after an operator or an opening bracket, so "2*-3" and "5-(-2)" hold -3 and -2.
 				// Each literal is replaced by one alias letter, one at a time, so that later
 				// passes see only letters and operators. For example, "2+3*4" becomes "a+b*c" with
 				// a=2, b=3 and c=4.
-				Regex r = new Regex(@"(((?<=[+\-\/\*\^\(\)])*)|(\A[\-]?))*[^a-zA-Z\/\*\+\-\^\(\)]+");
+				Regex r = new Regex(@"(((?<=[+\-\/\*\^\(])[\-])|(\A[\-]?))?[^a-zA-Z\/\*\+\-\^\(\)]+");
 				Match m = r.Match(Expression);
 				int AliasIndex = 0;
 
@@ -152,7 +153,7 @@ namespace Mivenor.Rules
 				AliasIndex++;
 			}
 
-			r = new Regex(@"([a-zA-Z])([\*\/]+)([a-zA-Z])");
+			r = new Regex(@"([a-zA-Z])([\*\/])([a-zA-Z])");
 			m = r.Match(Expression, 0);
 			while (m.Success)
 			{
@@ -183,15 +184,17 @@ namespace Mivenor.Rules
 			}
 			// "+-" is folded into "-" so that a single sign character remains between operands.
 			Expression = Expression.Replace("+-", "-");
-			r = new Regex(@"([^\/\*\+\-\^]+)([\+\-]+)(?![^\/\*\+\-\^]+)");
+			r = new Regex(@"([^\/\*\+\-\^]+)([\+\-]+)$");
 			m = r.Match(Expression, 0);
 			if (m.Success)
 			{
-				// A dangling trailing sign gets "0" appended so the binary pattern can still match
-				// it.
-				Expression = Expression.Replace(m.Value, m.Value + "0");
+				// A dangling trailing sign gets an alias for 0 appended so the binary pattern can
+				// still match it.
+				_key = AliasKey[AliasIndex++].ToString();
+				aliasHash[_key] = 0;
+				Expression = Expression.Replace(m.Value, m.Value + _key);
 			}
-			r = new Regex(@"([a-zA-Z])([\+\-]+)([a-zA-Z])");
+			r = new Regex(@"([a-zA-Z])([\+\-])([a-zA-Z])");
 			m = r.Match(Expression, 0);
 			while (m.Success)
 			{
