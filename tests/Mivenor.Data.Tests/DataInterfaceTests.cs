@@ -119,6 +119,13 @@ namespace Mivenor.Data.Tests
             Assert.Throws<DataInterfaceException>(() => _db.ExecuteCommand("SELECT * FROM NoSuchTable", false));
             Assert.Throws<DataInterfaceException>(() => _db.ExecuteCommand(batch(), true, null));
             Assert.Equal(0, _db.GetValue("SELECT COUNT(*) FROM Orders"));
+
+            // The batch runs, but its second result, names, cannot be loaded into the first one's integer Total.
+            var totals = new QueryList().Add(((QueryList) batch()).First())
+                .Add(Select.Query(Table.From("Orders"), Column.Named("Total")))
+                .Add(Select.Query(Table.From("Orders"), Column.Named("Name").As("Total")));
+            Assert.Throws<DataInterfaceException>(() => _db.ExecuteCommandWithSetResult(totals, true, null, "set", new List<string> {"Orders", "Orders"}));
+            Assert.Equal(0, _db.GetValue("SELECT COUNT(*) FROM Orders"));
             Assert.Throws<DataInterfaceException>(() => _db.ExecuteCommand(batch(), false, null));
             Assert.Equal(1, _db.GetValue("SELECT COUNT(*) FROM Orders"));
         }

@@ -89,11 +89,18 @@ namespace Mivenor.Query.Tests
             var select = Select.Query(Table.From("Orders"), List(Column.Named("Id").OwnedBy("Orders"), Column.Named("Total").OwnedBy("Orders")));
             select.Qualifiers.Add(Page.PageSize(20).PageIndex(3)).Add(Order.By().Descending("Total", "Orders"));
 
-            Assert.Equal(
+            const string paged =
                 "|SELECT  [Orders.Id], [Orders.Total] |FROM ( |SELECT  [Orders].[Id] AS [Orders.Id], [Orders].[Total] AS [Orders.Total], " +
                 "ROW_NUMBER() OVER(|ORDER BY [Orders].[Total] DESC) AS RowNumber |FROM Orders  ) Orders1 " +
-                "|WHERE ( [RowNumber] BETWEEN 41 AND 60 ) |ORDER BY [Orders.Total] DESC",
-                Sql(select));
+                "|WHERE ( [RowNumber] BETWEEN 41 AND 60 ) |ORDER BY [Orders.Total] DESC";
+
+            Assert.Equal(paged, Sql(select));
+            Assert.Equal(paged, Sql(select));
+
+            // Only columns can be renumbered: a function in a paged select is an error, not a gap in the SQL.
+            var measured = Select.Query(Table.From("Orders"), Column.Named("Id").OwnedBy("Orders"), Function.Named("LEN", Column.Named("Name")));
+            measured.Qualifiers.Add(Page.PageSize(20).PageIndex(1));
+            Assert.Throws<InvalidCastException>(() => Sql(measured));
         }
 
         [Fact]
@@ -207,17 +214,28 @@ namespace Mivenor.Query.Tests
             provider.GetParameterizer().Parameterize(select, provider, new RepositoryMapIndex(index, "Shop"));
 
             Assert.Equal("|SELECT  * |FROM Customers |WHERE ( [Customers].[CustomerName] = @param1 )", Sql(select));
+
+            // A property with no map fails the call instead of leaving the criterion without a field.
+            var unmapped = Select.Query(Table.From("Customers"), Column.Named("*"));
+            unmapped.Qualifiers.Add(Where.Criteria(Criterion.Property("Name").EqualTo((Literal)"Ann")));
+            Assert.ThrowsAny<Exception>(() => provider.GetParameterizer().Parameterize(unmapped, provider, new RepositoryMapIndex(index, "Shop")));
         }
 
         [Fact]
         public void QueryObjectsReadBackFromXmlIntoTheSameSql()
         {
-            var batch = Statements().Add(JoinedSelect());
+            var length = new Criterion { Field = Function.Named("LEN", Column.Named("Name")) };
+            var batch = Statements().Add(JoinedSelect()).Add(new CriteriaClause(length.LessThan((Literal)9), length.GreaterThan((Literal)1)));
             var element = XElement.Parse(batch.GetXElementRepresentation().ToString());
 
             var read = (QueryList)new QueryList().ParseXElement(element);
 
             Assert.Equal(Sql(batch), Sql(read));
+
+            // An assignment column whose value was never set reads back unset.
+            var unset = (AssignmentColumn)new AssignmentColumn().ParseXElement(new AssignmentColumn("Total").GetXElementRepresentation());
+            Assert.Equal("Total", unset.Name);
+            Assert.IsType<NullQueryObject>(unset.Value);
         }
 
         [Fact]

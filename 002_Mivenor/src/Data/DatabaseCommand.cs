@@ -240,11 +240,10 @@ namespace Mivenor.Data
         /// <returns>A new <see cref="DataSet"/> object</returns>
         public virtual DataSet GetDataSet(IDbConnection connection, string datasetName, string[] tables)
         {
-            // The connection is closed only on success. If BuildSet throws, only the reader is
-            // disposed.
+            // The connection is closed whether or not BuildSet throws.
             using (IDataReader reader = ExecuteCommand(connection, false, c => c.ExecuteReader()) as IDataReader)
             {
-                DataSet set = BuildSet(reader, datasetName, tables);
+                DataSet set = Load(connection, false, () => BuildSet(reader, datasetName, tables));
                 
                 connection.Close();
                 return set;
@@ -261,7 +260,7 @@ namespace Mivenor.Data
         {
             using (IDataReader reader = ExecuteCommand(connection, false, c => c.ExecuteReader()) as IDataReader)
             {            
-                DataTable table = BuildTable(reader, tableName);
+                DataTable table = Load(connection, false, () => BuildTable(reader, tableName));
                 connection.Close();
                 return table;
             }
@@ -304,7 +303,7 @@ namespace Mivenor.Data
         {
             using (IDataReader reader = ExecuteCommand(connection, useTransactionScope, c => c.ExecuteReader()) as IDataReader)
             {
-                DataTable table = BuildTable(reader, tableName);
+                DataTable table = Load(connection, useTransactionScope, () => BuildTable(reader, tableName));
 
                 // Reader results skip the commit inside ExecuteCommand. The commit is done here,
                 // after the reader has been fully loaded and closed.
@@ -326,7 +325,7 @@ namespace Mivenor.Data
         {
             using (IDataReader reader = ExecuteCommand(connection, useTransactionScope, c => c.ExecuteReader()) as IDataReader)
             {
-                DataSet set = BuildSet(reader, datasetName, tables);
+                DataSet set = Load(connection, useTransactionScope, () => BuildSet(reader, datasetName, tables));
 
                 if (useTransactionScope)
                     CompleteTransaction();
@@ -393,6 +392,26 @@ namespace Mivenor.Data
 
                 connection.Close();
                 throw exception;
+            }
+        }
+
+        /// <summary>
+        /// Builds a result from an executed reader; a failed build aborts the transaction and closes the
+        /// connection, as a failed command does.
+        /// </summary>
+        private T Load<T>(IDbConnection connection, bool useTransactionScope, Func<T> build)
+        {
+            try
+            {
+                return build();
+            }
+            catch
+            {
+                if (useTransactionScope)
+                    AbortTransaction();
+
+                connection.Close();
+                throw;
             }
         }
 

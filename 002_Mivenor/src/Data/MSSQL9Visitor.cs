@@ -24,9 +24,8 @@ namespace Mivenor.Data
 		public string Translate(IQueryObject queryObject)
 		{
 			// Any exception thrown while translating, including an unregistered node type, is
-			// written to the console and turns the result into an empty string. Because nested
-			// nodes translate through here as well, one bad child becomes an empty piece inside
-			// otherwise complete SQL.
+			// written to the console and passed on to the caller, so no statement is built with a
+			// piece missing.
 			try
 			{
 				// Lookup is by exact runtime type, so a subclass of a registered type has no entry
@@ -36,7 +35,7 @@ namespace Mivenor.Data
 			catch (Exception e)
 			{
 				Console.WriteLine(e);
-				return "";
+				throw;
 			}
 		}
 
@@ -626,19 +625,16 @@ namespace Mivenor.Data
 			                                              		}
 			                                              	});
 
-			// From here on the caller's Select is changed in place. Its columns are replaced and
-			// its Page and Order qualifiers are removed, so the same object no longer carries its
-			// paging or ordering after translation.
-			query.ColumnList.Clear();
-			query.ColumnList.AddRange(queryColumns);
-			query.Qualifiers.RemoveAll(q => q is Page);
-			query.Qualifiers.RemoveAll(q => q is Order);
+			// The inner select is a copy with the new columns and without the Page and Order
+			// qualifiers, so the caller's Select translates the same way again.
+			var inner = new Select(query.Table, queryColumns) { TopClause = query.TopClause };
+			inner.Qualifiers.AddRange(query.Qualifiers.Where(q => !(q is Page) && !(q is Order)));
 
 			// Wraps the altered inner select as a derived table aliased table name plus "1". Rows
 			// are kept where RowNumber lies between (Index - 1) * Size + 1 and Index * Size, so
 			// Index 3 with Size 20 keeps rows 41 through 60. Index is treated as one-based.
 			return new Select(
-				query.As(query.Table.Name+"1"),
+				inner.As(query.Table.Name+"1"),
 				pageColumns,
 				Where.Criteria(
 					(SearchCriteria) (Criterion) Criterion.Column("RowNumber", "").Between((Literal) ((page.Index - 1) * page.Size + 1)).And((Literal) (page.Index * page.Size))

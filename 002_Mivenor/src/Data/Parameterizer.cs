@@ -24,7 +24,7 @@ namespace Mivenor.Data
 
 		/// <summary>
 		/// Dispatch table keyed by exact runtime type; a subclass not listed here throws
-		/// KeyNotFoundException, which Process turns into null.
+		/// KeyNotFoundException, which Process passes on.
 		/// </summary>
 		private static readonly Dictionary<Type, Func<IQueryObject, Parameterizer, IQueryObject>> _visitors =
 			new Dictionary<Type, Func<IQueryObject, Parameterizer, IQueryObject>>
@@ -98,8 +98,8 @@ namespace Mivenor.Data
 
 		/// <summary>
 		/// Visitors skip absent optional nodes. Any failure in a visitor, including an unregistered
-		/// type, is written to the console and yields null instead of throwing, so callers that
-		/// assign the result may overwrite a node with null.
+		/// type, is written to the console and passed on to the caller, so no node is overwritten
+		/// with null.
 		/// </summary>
 		public IQueryObject Process(IQueryObject queryObject)
 		{
@@ -113,7 +113,7 @@ namespace Mivenor.Data
 			catch (Exception e)
 			{
 				Console.WriteLine(e);
-				return null;
+				throw;
 			}
 		}
 	
@@ -207,8 +207,7 @@ namespace Mivenor.Data
 			// If Process returns something other than SearchCriteria, the "as" cast stores null.
 			o.Criteria = parameterizer.Process(o.Criteria) as SearchCriteria;
 			o.ActionIfTrue = parameterizer.Process(o.ActionIfTrue);
-			// The false branch is optional; a null one would otherwise reach Process and come back
-			// as null anyway.
+			// The false branch is optional; a null one would otherwise reach Process and throw.
 			if (o.ActionIfFalse != null) o.ActionIfFalse = parameterizer.Process(o.ActionIfFalse);
 			return o;
 		}
@@ -224,7 +223,7 @@ namespace Mivenor.Data
 		public static IQueryObject ProcessInsert(IQueryObject queryObject, Parameterizer parameterizer)
 		{
 			var o = queryObject as Insert;
-			parameterizer.Process(o.ColumnList);
+			if (o.ColumnList != null) parameterizer.Process(o.ColumnList);
 			parameterizer.Process(o.Table);
 			// Processing returns a new QueryList, so the contents are copied back into the
 			// existing list to keep the Insert's reference.

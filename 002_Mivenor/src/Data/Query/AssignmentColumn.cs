@@ -43,8 +43,8 @@ namespace Mivenor.Data.Query
 
         #region XElement
         /// <summary>
-        /// This reads the raw field rather than Value, so an unset value is not replaced by the
-        /// null object here.
+        /// This reads the raw field rather than Value, so an unset value writes no value element
+        /// instead of the null object, which has no XML form.
         /// </summary>
         public override XElement GetXElementRepresentation()
         {
@@ -53,7 +53,7 @@ namespace Mivenor.Data.Query
                 new XAttribute("name", _name),
                 new XAttribute("alias", _alias),
                 new XAttribute("owner", _owner),
-                _value.GetXElementRepresentation()
+                _value != null ? _value.GetXElementRepresentation() : null
                 );
         }
 
@@ -69,7 +69,7 @@ namespace Mivenor.Data.Query
             _name = element.GetAttributeValue("name") ?? "";
             _alias = element.GetAttributeValue("alias") ?? "";
             _owner = element.GetAttributeValue("owner") ?? "";
-            _value = QueryDeserializer.DeserializeAmbiguousChild<IQueryObject>(element.Elements().First());
+            _value = element.HasElements ? QueryDeserializer.DeserializeAmbiguousChild<IQueryObject>(element.Elements().First()) : null;
             return this;
         }
         #endregion

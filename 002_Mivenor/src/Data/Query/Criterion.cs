@@ -154,11 +154,8 @@ namespace Mivenor.Data.Query
         {
             base.ParseXElement( element );
 
-            // Takes the second descendant in document order, not the second child. This depends on
-            // the base criterion's field being written as a single element with no nested
-            // elements; if the field had children, a nested element would be picked up here
-            // instead.
-            _value = QueryDeserializer.DeserializeAmbiguousChild<IQueryObject>( element.Descendants().ElementAt( 1 ) );
+            // Takes the second child; the first is the base criterion's field, whatever it nests.
+            _value = QueryDeserializer.DeserializeAmbiguousChild<IQueryObject>( element.Elements().ElementAt( 1 ) );
 
             return this;
         }

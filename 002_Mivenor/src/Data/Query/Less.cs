@@ -23,9 +23,8 @@ namespace Mivenor.Data.Query
         public override object ParseXElement(XElement element)
         {
             base.ParseXElement(element);
-            // Takes the second descendant element in document order, so the first descendant is
-            // expected to be the left operand written by the base class.
-            _value = QueryDeserializer.DeserializeAmbiguousChild<IQueryObject>(element.Descendants().ElementAt(1)); return this;
+            // Takes the second child element; the first is the left operand written by the base class.
+            _value = QueryDeserializer.DeserializeAmbiguousChild<IQueryObject>(element.Elements().ElementAt(1)); return this;
         }
 
         public override XElement GetXElementRepresentation()
