@@ -7,6 +7,7 @@ using Mivenor.Logging;
 using Mivenor.Relational.Common;
 using Mivenor.Relational.Mapping;
 using Mivenor.Relational.Mapping.Index;
+using Mivenor.Relational.Mapping.Interface;
 using Xunit;
 
 namespace Mivenor.Mapping.Tests
@@ -88,6 +89,13 @@ namespace Mivenor.Mapping.Tests
             Assert.False(rebuilt.HasBindingMap(typeof(Tag), "Cached"));
             Assert.True(rebuilt.HasBindingMap(typeof(Order), "Shop"));
             Assert.True(DateTime.Now.Subtract(File.GetCreationTime(CachePath)).TotalHours < 1);
+
+            // A truncated file, or one naming a method to run (a discriminator's), is rebuilt, not read.
+            File.WriteAllBytes(CachePath, File.ReadAllBytes(CachePath).Take(100).ToArray());
+            Assert.True(Reload().HasBindingMap(typeof(Order), "Shop"));
+            marker["Cached", typeof(Tag)].Discriminator = new PredicateDiscriminator().RegisterType<Tag>(r => true);
+            using (var stream = new FileStream(CachePath, FileMode.Create)) new BinaryFormatter().Serialize(stream, marker);
+            Assert.False(Reload().HasBindingMap(typeof(Tag), "Cached"));
         }
 
         [Fact]

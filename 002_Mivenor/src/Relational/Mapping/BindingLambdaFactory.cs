@@ -169,9 +169,9 @@ namespace Mivenor.Relational.Mapping
             }
             else //empty list
             {
-                Expression<Func<T, E>> emptyList = t => (E)new List<T>().Select(item => item);
+                Expression<Func<IRecord, IEnumerable<T>>> emptyList = i => new List<T>().Select(item => item);
 
-                return emptyList;
+                return Expression.Invoke(emptyList, parameter);
 
             }
 

@@ -123,11 +123,11 @@ namespace Mivenor.Relational.Record
         /// <param name="sourceMap">The source map.</param>
         public override void ReadSchema( ISourceMap sourceMap )
         {
-            // A column is added for each assignment whose source field is not yet in the table; a
-            // duplicate name throws DuplicateNameException.
+            // A column is added for each assignment whose source field is not yet in the table.
             foreach ( IAssignment assignment in sourceMap.Assignments )
             {
-                this._table.Columns.Add( new DataColumn( assignment.Source.Field ) );
+                if ( !this._table.Columns.Contains( assignment.Source.Field ) )
+                    this._table.Columns.Add( new DataColumn( assignment.Source.Field ) );
             }
         }
         #endregion

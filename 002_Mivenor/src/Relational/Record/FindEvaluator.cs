@@ -57,10 +57,9 @@ namespace Mivenor.Relational.Record
                 // When T is exactly IRecord the value comes from the record's indexer; any other
                 // T, including classes that implement IRecord, is read by name through Reflector.
                 value = typeof (T).Equals(typeof (IRecord)) ? ((IRecord) (object) record)[name] : Reflector.Read(record, name);
-                // The record's value is the receiver, so object.Equals decides, and a boxed 1 does
-                // not equal a boxed 1L. A field that reads as null throws here rather than
-                // returning false.
-                if (!value.Equals(_fieldValues[name])) return false;
+                // The record's value is the receiver, so its Equals decides, and a boxed 1 does
+                // not equal a boxed 1L. A field that reads as null matches only a null value.
+                if (!object.Equals(value, _fieldValues[name])) return false;
             }
             return true;
         }

@@ -89,12 +89,12 @@ namespace Mivenor.Relational.Record
 
         public virtual bool Contains( IRecord record )
         {
-            return _recordList.Contains( record );
+            return records.Contains( record );
         }
 
         public virtual void CopyTo( IRecord[] records, int index )
         {
-            _recordList.CopyTo( records, index );
+            this.records.CopyTo( records, index );
         }
 
         public virtual IRecord CreateRecord()
@@ -157,7 +157,7 @@ namespace Mivenor.Relational.Record
         public virtual List<IRecord> GetRecordByAssignmentValues( Dictionary<IAssignmentPoint, object> assignmentValues )
         {
             var eval = new FindAssignmentEvaluator<IRecord>( assignmentValues );
-            return _recordList.FindAll( eval.RecordHasValues );
+            return records.FindAll( eval.RecordHasValues );
         }
 
         public virtual List<IRecord> GetRecordList()
@@ -170,7 +170,7 @@ namespace Mivenor.Relational.Record
         {
             for ( int i = 0; i < Count; i++ )
             {
-                if ( _recordList[i].Equals( record ) )
+                if ( this[i].Equals( record ) )
                     return i;
             }
 
@@ -277,8 +277,8 @@ namespace Mivenor.Relational.Record
 
         #region Public
         /// <summary>
-        /// Every key must match. A null stored value throws NullReferenceException when Equals is
-        /// called on it; an empty dictionary matches every record.
+        /// Every key must match; a null stored value matches only a null one, and an empty dictionary
+        /// matches every record.
         /// </summary>
         public bool RecordHasValues( T record )
         {
@@ -288,7 +288,7 @@ namespace Mivenor.Relational.Record
                 // Plain IRecord instances are read through the indexer, while concrete record
                 // types are read by reflection on the field name.
                 value = typeof( T ).Equals( typeof( IRecord ) ) ? record[key] : Reflector.Read( record, key.Field );
-                if ( !value.Equals( _fieldValues[key] ) )
+                if ( !object.Equals( value, _fieldValues[key] ) )
                 {
                     return false;
                 }

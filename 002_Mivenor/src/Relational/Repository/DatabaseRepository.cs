@@ -374,10 +374,9 @@ namespace Mivenor.Relational.Repository
                     var refValueConstraints =
                         relationship.Container.SubjectPairs.Select(pair =>
                         {
-                            var element = map.GetAssignmentsByTargetField(pair.Target).FirstOrDefault();
-                            // Child-side columns take the link-table name as prefix, since the
-                            // joined link columns are named after the container.
-                            var valueName = string.Format("{0}.{1}", relationship.Container.ContainerName, element.Source.Field);
+                            // Child-side columns are the joined link table's, named after the
+                            // container and the pair's source column.
+                            var valueName = string.Format("{0}.{1}", relationship.Container.ContainerName, pair.Source);
                             return childTable.Columns[valueName];
                         }).ToArray();
 

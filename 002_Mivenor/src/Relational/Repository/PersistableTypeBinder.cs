@@ -207,14 +207,15 @@ namespace Mivenor.Relational.Repository
                                 {
                                     // The name check avoids a duplicate add when the same pair is
                                     // reached twice. Any other failure in creating the relation is
-                                    // written to the console and loading continues without that
-                                    // relation.
+                                    // written to the console and fails the load, rather than leave
+                                    // the children unbound.
                                     if (set.Relations[relationName] == null) 
                                         set.Relations.Add(relationName, parentColumns, childColumns, false);
                                 }
                                 catch (Exception ex)
                                 {
                                         Console.WriteLine(ex);
+                                        throw;
                                 }
 
                                 // The recursion passes the relative property as suffix, so nested
@@ -241,13 +242,9 @@ namespace Mivenor.Relational.Repository
                             Func<RelationPair, DataColumn> getChildColumn =
                                 pair =>
                                 {
-                                    IAssignment relatedAssignment = map
-                                                                        .GetAssignmentsByTargetField(pair.Target)
-                                                                        .FirstOrDefault();
-                                    // Many-to-many child columns are looked up on the container
-                                    // name plus property, still using the parent map's source
-                                    // field name.
-                                    string childFieldName = String.Format("{0}.{1}", relationship.Container.ContainerName + relationship.RelativeProperty, relatedAssignment.Source.Field);
+                                    // Many-to-many child columns are the link table's, looked up on
+                                    // the container name plus property and the pair's source column.
+                                    string childFieldName = String.Format("{0}.{1}", relationship.Container.ContainerName + relationship.RelativeProperty, pair.Source);
                                     return set.Tables[childType + relationship.RelativeProperty].Columns[childFieldName];
                                 };
 

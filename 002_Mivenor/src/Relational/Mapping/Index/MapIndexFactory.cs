@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Diagnostics;
 using Mivenor.Common;
@@ -160,17 +161,51 @@ namespace Mivenor.Relational.Mapping.Index
 				// with Expiration 24 a file created 30 hours ago is ignored and rebuilt.
 				if (DateTime.Now.Subtract(creationTime).TotalHours < _section.Expiration)
 				{
-					var bf = new BinaryFormatter();
-					using (Stream stream = new FileStream(CachePath, FileMode.Open))
+					var bf = new BinaryFormatter { Binder = new CacheBinder() };
+					try
 					{
-						var mapIndex = (IMapIndex)bf.Deserialize(stream);
+						using (Stream stream = new FileStream(CachePath, FileMode.Open))
+						{
+							var mapIndex = (IMapIndex)bf.Deserialize(stream);
 
-						return mapIndex;
+							return mapIndex;
+						}
 					}
+					// A file that cannot be read back, such as a truncated one or one holding a type
+					// the binder refuses, is rebuilt.
+					catch (SerializationException) { }
 				}
 			}
 
 			return null;
+		}
+
+		/// <summary>
+		/// Binds only the types an index is built of: this library's own, and the strings, types and
+		/// generic collections of the core library that hold them; any other type, such as a
+		/// delegate's, is refused.
+		/// </summary>
+		class CacheBinder : SerializationBinder
+		{
+			static readonly string[] CoreTypes = { "System.String", "System.Type", "System.UnitySerializationHolder",
+				"System.Collections.Generic.List`1", "System.Collections.Generic.Dictionary`2",
+				"System.Collections.Generic.KeyValuePair`2", "System.Collections.Generic.GenericEqualityComparer`1" };
+
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				var type = Type.GetType(typeName + ", " + assemblyName, false);
+				if (type == null || !IsIndexType(type))
+					throw new SerializationException("The map index cache holds a type an index is not built of: " + typeName);
+				return type;
+			}
+
+			static bool IsIndexType(Type type)
+			{
+				var definition = type.IsGenericType ? type.GetGenericTypeDefinition() : type;
+				return (definition.Assembly == typeof(MapIndex).Assembly
+					|| definition.Assembly == typeof(object).Assembly && CoreTypes.Contains(definition.FullName))
+					&& type.GetGenericArguments().All(IsIndexType);
+			}
 		}
 	}
 }
