@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using Mivenor.Relational.Provider;
@@ -44,31 +42,6 @@ namespace Mivenor.Common.Tests
             var list = new StatefulList<int> { 4 };
             Assert.Same(list, TypeCaster.ConvertValue<IList<int>>(list));
             Assert.Equal(new[] { "north", "south" }, TypeCaster.ConvertValue<IList<string>>(new List<object> { "north", "south" }));
-        }
-
-        [Fact]
-        public void NumberNarrowsOnlyAValueTheTargetHolds()
-        {
-            Assert.Equal(short.MinValue, (short) (Number) (int) short.MinValue);
-            Assert.Throws<InvalidCastException>(() => (short) (Number) (-40000));
-            Assert.Throws<InvalidCastException>(() => (int) (Number) (-1e10));
-        }
-
-        [Fact]
-        public void EqualNumbersHashAlike()
-        {
-            Assert.Contains((Number) 5.0, new HashSet<Number> { (short) 5 });
-            Assert.Contains((Number) 0.1m, new HashSet<Number> { 0.1f });
-        }
-
-        [Fact]
-        public void NumberArithmeticKeepsAFractionInExponentFormOrAnotherCulture()
-        {
-            Assert.Equal(0.0001m, (decimal) ((Number) 0.00005 * 2));
-            var culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-            try { Assert.Equal(5, (int) ((Number) 2.5 * 2)); }
-            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
 
         [Fact]

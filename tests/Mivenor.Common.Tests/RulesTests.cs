@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Mivenor.Common;
 using Mivenor.Rules;
@@ -80,6 +82,14 @@ namespace Mivenor.Common.Tests
             Assert.Equal(typeof(short), Number.Parse("12").ActiveType);
             Assert.Equal(100000m, (decimal) Number.Parse("100000"));
             Assert.True(Number.Parse("0.5").IsDecimal);
+            Assert.Equal(0.0001m, (decimal) ((Number) 0.00005 * 2));
+            Assert.Equal(short.MinValue, (short) (Number) (int) short.MinValue);
+            Assert.Throws<InvalidCastException>(() => (short) (Number) (-40000));
+            Assert.Throws<InvalidCastException>(() => (int) (Number) (-1e10));
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { Assert.Equal(5, (int) ((Number) 2.5 * 2)); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
 
         [Fact]
@@ -91,6 +101,8 @@ namespace Mivenor.Common.Tests
             Assert.True(five > two && two < five && five >= two && two <= five && five >= (Number) 5);
             Assert.False(five < two || two > five);
             Assert.True(five.Equals((Number) 5.0));
+            Assert.Contains((Number) 5.0, new HashSet<Number> { (short) 5 });
+            Assert.Contains((Number) 0.1m, new HashSet<Number> { 0.1f });
             Assert.True((Number) 7.5 > (Number) 7 && Number.Parse("40000") > Number.Parse("7"));
 
             var list = new List<Number> { 3, 2.5, 2 };

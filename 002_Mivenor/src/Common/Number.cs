@@ -1049,8 +1049,7 @@ namespace Mivenor.Common
         /// </returns>
         public override string ToString()
         {
-            // Formats with the current culture, and IsDecimal reads this exact output to decide
-            // whether the value has a fractional part.
+            // Formats with the current culture.
             switch (_activeType.Name)
             {
                 case "Int16":
