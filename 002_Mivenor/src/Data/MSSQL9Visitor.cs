@@ -630,7 +630,7 @@ namespace Mivenor.Data
 			var inner = new Select(query.Table, queryColumns) { TopClause = query.TopClause };
 			inner.Qualifiers.AddRange(query.Qualifiers.Where(q => !(q is Page) && !(q is Order)));
 
-			// Wraps the altered inner select as a derived table aliased table name plus "1". Rows
+			// Wraps the inner select as a derived table aliased table name plus "1". Rows
 			// are kept where RowNumber lies between (Index - 1) * Size + 1 and Index * Size, so
 			// Index 3 with Size 20 keeps rows 41 through 60. Index is treated as one-based.
 			return new Select(
