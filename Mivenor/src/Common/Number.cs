@@ -297,8 +297,8 @@ namespace Mivenor.Common
         /// <returns>A 16-bit signed integer equivalent to the value of the current value, if the value is parsable; otherwise, an exception is thrown.</returns>
         public short ToInt16(IFormatProvider provider)
         {
-            GetValue<short>();
-            // GetValue has just filled this field. If the value is outside short's range, GetValue
+            ConvertTo<short>();
+            // ConvertTo has just filled this field. If the value is outside short's range, ConvertTo
             // throws InvalidCastException before this line is reached.
             return _short;
 
@@ -321,7 +321,7 @@ namespace Mivenor.Common
         /// <returns>A 32-bit signed integer equivalent to the value of the current value, if the value is parsable; otherwise, an exception is thrown.</returns>
         public int ToInt32(IFormatProvider provider)
         {
-            GetValue<int>();
+            ConvertTo<int>();
             return _integer;
 
         }
@@ -343,7 +343,7 @@ namespace Mivenor.Common
         /// <returns>A 64-bit signed integer equivalent to the value of the current value, if the value is parsable; otherwise, an exception is thrown.</returns>
         public long ToInt64(IFormatProvider provider)
         {
-            GetValue<long>();
+            ConvertTo<long>();
             return _long;
 
         }
@@ -365,7 +365,7 @@ namespace Mivenor.Common
         /// <returns>A single precision floating point number equivalent to the value of the current value, if the value is parsable; otherwise, an exception is thrown.</returns>
         public float ToSingle(IFormatProvider provider)
         {
-            GetValue<float>();
+            ConvertTo<float>();
             return _single;
 
         }
@@ -377,7 +377,7 @@ namespace Mivenor.Common
         /// <returns>A double precision floating point number equivalent to the value of the current value, if the value is parsable; otherwise, an exception is thrown.</returns>
         public double ToDouble(IFormatProvider provider)
         {
-            GetValue<double>();
+            ConvertTo<double>();
             return _double;
 
         }
@@ -389,7 +389,7 @@ namespace Mivenor.Common
         /// <returns>A decimal equivalent to the value of the current value, if the value is parsable; otherwise, an exception is thrown.</returns>
         public decimal ToDecimal(IFormatProvider provider)
         {
-            GetValue<decimal>();
+            ConvertTo<decimal>();
             return _decimal;
 
         }
@@ -637,10 +637,10 @@ namespace Mivenor.Common
         }
 
         /// <summary>
-        /// Gets the value.
+        /// Converts the value to the given type.
         /// </summary>
         /// <typeparam name="T"></typeparam>
-        private void GetValue<T>()
+        private void ConvertTo<T>()
         {
             // Converting moves the value into the target field, zeroes the source field and
             // switches _activeType, so the instance itself changes type. The implicit operators
@@ -706,7 +706,7 @@ namespace Mivenor.Common
                 default:
                     break;
             }
-            // Zeroing the source keeps the rule that only the active field holds a value. GetValue
+            // Zeroing the source keeps the rule that only the active field holds a value. ConvertTo
             // sets the new active type after this returns.
             _short = 0;
         }

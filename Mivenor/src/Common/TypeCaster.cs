@@ -277,9 +277,7 @@ namespace Mivenor.Common
 			var equivalency = new TypeEquivalenceComparer();
 			// Takes the first public constructor with exactly one parameter that the equivalence
 			// comparer matches to the argument type; overload order decides ties.
-			var constructor = (from c in expectedType.GetConstructors() where c.GetParameters().Length == 1 where equivalency.Equals(c.GetParameters().First().ParameterType, argument) select c).FirstOrDefault();
-
-			return constructor;
+			return (from c in expectedType.GetConstructors() where c.GetParameters().Length == 1 where equivalency.Equals(c.GetParameters().First().ParameterType, argument) select c).FirstOrDefault();
 		}
 	}
 }

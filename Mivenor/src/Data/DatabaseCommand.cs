@@ -241,7 +241,7 @@ namespace Mivenor.Data
         public virtual DataSet GetDataSet(IDbConnection connection, string datasetName, string[] tables)
         {
             // The connection is closed whether or not BuildSet throws.
-            using (IDataReader reader = ExecuteCommand(connection, false, c => c.ExecuteReader()) as IDataReader)
+            using (IDataReader reader = ExecuteCommand(connection, false, c => c.ExecuteReader()))
             {
                 DataSet set = Load(connection, false, () => BuildSet(reader, datasetName, tables));
                 
@@ -258,7 +258,7 @@ namespace Mivenor.Data
         /// <returns>The new <see cref="Datatable"/> object</returns>
         public virtual DataTable GetDataTable(IDbConnection connection, string tableName)
         {
-            using (IDataReader reader = ExecuteCommand(connection, false, c => c.ExecuteReader()) as IDataReader)
+            using (IDataReader reader = ExecuteCommand(connection, false, c => c.ExecuteReader()))
             {            
                 DataTable table = Load(connection, false, () => BuildTable(reader, tableName));
                 connection.Close();
@@ -286,11 +286,9 @@ namespace Mivenor.Data
         /// <returns>Int32 value indicating the number of rows affected.</returns>
         public virtual int Execute(IDbConnection connection, bool useTransactionScope)
         {
-            // ExecuteCommand infers T as int here, so the boxed result always converts. The ?? 0
-            // only matters if that inference changes.
-            int? retValue = this.ExecuteCommand(connection, useTransactionScope, c => c.ExecuteNonQuery()) as int?;
+            int retValue = this.ExecuteCommand(connection, useTransactionScope, c => c.ExecuteNonQuery());
             connection.Close();
-            return retValue ?? 0;
+            return retValue;
         }
 
         /// <summary>
@@ -301,7 +299,7 @@ namespace Mivenor.Data
         /// <returns>A <see cref="DataTable"/> instance constructed from the query results.</returns>
         public virtual DataTable ExecuteWithTableResult(IDbConnection connection, bool useTransactionScope, string tableName)
         {
-            using (IDataReader reader = ExecuteCommand(connection, useTransactionScope, c => c.ExecuteReader()) as IDataReader)
+            using (IDataReader reader = ExecuteCommand(connection, useTransactionScope, c => c.ExecuteReader()))
             {
                 DataTable table = Load(connection, useTransactionScope, () => BuildTable(reader, tableName));
 
@@ -323,7 +321,7 @@ namespace Mivenor.Data
         /// <returns>A <see cref="DataSet"/> instance constructed from the query results.</returns>
         public virtual DataSet ExecuteWithSetResult(IDbConnection connection, bool useTransactionScope, string datasetName, string[] tables)
         {
-            using (IDataReader reader = ExecuteCommand(connection, useTransactionScope, c => c.ExecuteReader()) as IDataReader)
+            using (IDataReader reader = ExecuteCommand(connection, useTransactionScope, c => c.ExecuteReader()))
             {
                 DataSet set = Load(connection, useTransactionScope, () => BuildSet(reader, datasetName, tables));
 
@@ -379,8 +377,7 @@ namespace Mivenor.Data
                 }
                 else
                 {
-                    DataInterfaceException exception = GetException(dbex);
-                    throw exception;
+                    throw GetException(dbex);
                 }
             }
             catch (Exception e)

@@ -256,8 +256,7 @@ namespace Mivenor.Data
 		protected static string ProcessRaiseError(IQueryObject queryObject, MSSQL9Visitor visitor)
 		{
             RaiseError raise = queryObject as RaiseError;
-		    string query = string.Format("RAISERROR('{0}',{1},{2})",visitor.Translate(raise.ErrorMessage),visitor.Translate(raise.Severity),visitor.Translate(raise.ErrorCode));
-		    return query;
+		    return string.Format("RAISERROR('{0}',{1},{2})",visitor.Translate(raise.ErrorMessage),visitor.Translate(raise.Severity),visitor.Translate(raise.ErrorCode));
 
 		}
 

@@ -135,8 +135,7 @@ namespace Mivenor.Data
 
 		public static IQueryObject ProcessColumn(IQueryObject queryObject, Parameterizer parameterizer)
 		{
-			var o = queryObject as Column;
-			return o;
+			return queryObject;
 		}
 
 		public static IQueryObject ProcessCriteriaClause(IQueryObject queryObject, Parameterizer parameterizer)
@@ -175,7 +174,7 @@ namespace Mivenor.Data
 		public static IQueryObject ProcessFunction(IQueryObject queryObject, Parameterizer parameterizer)
 		{
 			var o = queryObject as Function;
-			o.ParameterList = o.ParameterList.Select(o1 => parameterizer.Process(o1)).Cast<IQueryObject>().ToList();
+			o.ParameterList = o.ParameterList.Select(o1 => parameterizer.Process(o1)).ToList();
 			return o;
 		}
 
@@ -197,8 +196,7 @@ namespace Mivenor.Data
 
 		public static IQueryObject ProcessGroup(IQueryObject queryObject, Parameterizer parameterizer)
 		{
-			var o = queryObject as Group;
-			return o;
+			return queryObject;
 		}
 
 		public static IQueryObject ProcessIfBlock(IQueryObject queryObject, Parameterizer parameterizer)
@@ -239,8 +237,7 @@ namespace Mivenor.Data
 
 		public static IQueryObject ProcessInsertColumn(IQueryObject queryObject, Parameterizer parameterizer)
 		{
-			var o = queryObject as InsertColumn;
-			return o;
+			return queryObject;
 		}
 
 		public static IQueryObject ProcessLess(IQueryObject queryObject, Parameterizer parameterizer)
@@ -272,13 +269,12 @@ namespace Mivenor.Data
 			var o = queryObject as QueryList;
 			return
 				new QueryList().AddRange(
-					o.Cast<IQueryObject>().Select(o1 => parameterizer.Process(o1) ?? o1));
+					o.Select(o1 => parameterizer.Process(o1) ?? o1));
 		}
 
 		private static IQueryObject ProcessRaiseError(IQueryObject queryObject, Parameterizer parameterizer)
 		{
-			var o = queryObject as RaiseError;
-			return o;
+			return queryObject;
 		}
 
 		public static IQueryObject ProcessLiteral(IQueryObject queryObject, Parameterizer parameterizer)
@@ -312,14 +308,12 @@ namespace Mivenor.Data
 
 		public static IQueryObject ProcessOrderColumn(IQueryObject queryObject, Parameterizer parameterizer)
 		{
-			var o = queryObject as OrderColumn;
-			return o;
+			return queryObject;
 		}
 
 		public static IQueryObject ProcessPage(IQueryObject queryObject, Parameterizer parameterizer)
 		{
-			var o = queryObject as Page;
-			return o;
+			return queryObject;
 		}
 
 		public static IQueryObject ProcessProperty(IQueryObject queryObject, Parameterizer parameterizer)
@@ -339,14 +333,12 @@ namespace Mivenor.Data
 
 		public static IQueryObject ProcessReference(IQueryObject queryObject, Parameterizer parameterizer)
 		{
-			var o = queryObject as Reference;
-			return o;
+			return queryObject;
 		}
 
 		public static IQueryObject ProcessSchemaColumn(IQueryObject queryObject, Parameterizer parameterizer)
 		{
-			var o = queryObject as SchemaColumn;
-			return o;
+			return queryObject;
 		}
 
 		public static IQueryObject ProcessSearchCriteria(IQueryObject queryObject, Parameterizer parameterizer)

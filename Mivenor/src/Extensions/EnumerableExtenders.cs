@@ -20,9 +20,9 @@ namespace Mivenor.Extensions
         public static Dictionary<K, V> Zip<K, V>(this IEnumerable<K> keys, IEnumerable<V> values)
         {
             var dictionary = new Dictionary<K, V>();
-            using (var value = values.GetEnumerator())
+            using (var valueEnumerator = values.GetEnumerator())
                 foreach (var key in keys)
-                    if (value.MoveNext()) dictionary.Add(key, value.Current);
+                    if (valueEnumerator.MoveNext()) dictionary.Add(key, valueEnumerator.Current);
             return dictionary;
         }
 

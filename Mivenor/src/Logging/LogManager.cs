@@ -158,10 +158,8 @@ namespace Mivenor.Logging
             {
                 // AdapterType must have a public parameterless constructor and must implement
                 // ILogAdapter, or the cast throws.
-                object adapterObj = Activator.CreateInstance(element.AdapterType);
-
                 //dynamically create the adapter type, load its configuration from the element, and register it.
-                ILogAdapter adapter = (ILogAdapter) adapterObj;
+                ILogAdapter adapter = (ILogAdapter) Activator.CreateInstance(element.AdapterType);
                 adapter.LoadConfiguration(element.ConfigurationXml);
                 RegisterLogAdapter(adapter);
             }

@@ -128,7 +128,7 @@ namespace Mivenor.Rules
             MatchCollection ms = reg.Matches(Expression);
             ArrayList Conditions = new ArrayList();
             foreach (Match m in ms)
-                Conditions.Add(m.Groups[2].Value.ToString().Trim());
+                Conditions.Add(m.Groups[2].Value.Trim());
             string[] strConditions = new string[Conditions.Count];
             Conditions.CopyTo(strConditions, 0);
             return strConditions;

@@ -145,7 +145,7 @@ namespace Mivenor.Rules
 			{
 				lnum = aliasHash[m.Groups[1].Value];
 				rnum = aliasHash[m.Groups[3].Value];
-				answer = (Number)Math.Pow((Double)(Double)lnum, (Double)(Double)rnum);
+				answer = Math.Pow(lnum, rnum);
 				_key = AliasKey[AliasIndex].ToString();
 				aliasHash[_key] = answer;
 				Expression = r.Replace(Expression, _key, 1);
@@ -234,7 +234,7 @@ namespace Mivenor.Rules
 			Match m = r.Match(Expression, 0);
 			while (m.Success)
 			{
-				Expression = r.Replace(Expression, Math.Pow((Double)(Double)Number.Parse(m.Groups[1].Value), (Double)(Double)Number.Parse(m.Groups[3].Value)).ToString("R"), 1);
+				Expression = r.Replace(Expression, Math.Pow(Number.Parse(m.Groups[1].Value), Number.Parse(m.Groups[3].Value)).ToString("R"), 1);
 				m = r.Match(Expression);
 			}
 

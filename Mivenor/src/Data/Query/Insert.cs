@@ -86,14 +86,14 @@ namespace Mivenor.Data.Query
             var values = element.Element("values");
             // The select is written directly, not wrapped, so it is looked up by its own element
             // name and parsed from that element.
-            var invokedQuery = element.Element("select");
+            var select = element.Element("select");
             var output = element.Element("output");
             _into = table != null ? QueryDeserializer.DeserializeAmbiguousChild<Table>(table.Descendants().First()) : null;
             _columns = columns != null ? QueryDeserializer.DeserializeAmbiguousChild<QueryList>(columns.Descendants().First()) : null;
             _insertValues = values != null ? QueryDeserializer.DeserializeAmbiguousChild<QueryList>(values.Descendants().First()) : null;
             // This passes the element itself rather than a descendant, matching how the select was
             // written.
-            _selectQuery = invokedQuery != null ? QueryDeserializer.DeserializeAmbiguousChild<Select>(invokedQuery) : null;
+            _selectQuery = select != null ? QueryDeserializer.DeserializeAmbiguousChild<Select>(select) : null;
             _output = output != null ? QueryDeserializer.DeserializeAmbiguousChild<Output>(output) : null;
             return this;
         }
@@ -130,9 +130,9 @@ namespace Mivenor.Data.Query
         /// <summary>
         /// Combining an insert with another object gives a new list with the insert first.
         /// </summary>
-        public static QueryList operator +(Insert insert, IQueryObject object2)
+        public static QueryList operator +(Insert insert, IQueryObject item)
         {
-            return new QueryList().Add(insert).Add(object2);
+            return new QueryList().Add(insert).Add(item);
         }
 
         /// <summary>

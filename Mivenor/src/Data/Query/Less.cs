@@ -18,7 +18,7 @@ namespace Mivenor.Data.Query
 
          }
          
-        #region IXElementBased Members
+        #region ILinqToXml Members
 
         public override object ParseXElement(XElement element)
         {

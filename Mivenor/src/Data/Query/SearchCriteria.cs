@@ -14,7 +14,7 @@ namespace Mivenor.Data.Query
     /// Represents a list of criteria clauses used to build the query against the database.
     /// </summary>
     /// <remarks>
-    /// An instance of <c>SearchCriteria</c> can also be passed to a <see cref="IDataProvider"/>
+    /// An instance of <c>SearchCriteria</c> can also be passed to a <see cref="IDataInterface"/>
     /// to perform a query</remarks>
     [Serializable]
     [XmlRoot("criteria")]
