@@ -24,7 +24,7 @@ namespace Mivenor.Relational.Binding
         /// <value>The requirement.</value>
         public RegexRequirement Requirement
         {
-            get { return _required; }
+            get { return _requirement; }
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace Mivenor.Relational.Binding
             // so SingleMatch fails on any non-empty text.
             Regex regex = new Regex(_regexPattern);
             MatchCollection matches = regex.Matches(strValue);
-            switch (_required)
+            switch (_requirement)
             {
                 case RegexRequirement.AnyMatch:
                     if (matches.Count > 0) return true;
@@ -69,9 +69,9 @@ namespace Mivenor.Relational.Binding
         private string _regexPattern = "";
 
         /// <summary>
-        /// Defines the required.
+        /// Defines the requirement.
         /// </summary>
-        private RegexRequirement _required = RegexRequirement.ExactMatch;
+        private RegexRequirement _requirement = RegexRequirement.ExactMatch;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="RegexValidator"/> class.
@@ -84,7 +84,7 @@ namespace Mivenor.Relational.Binding
         public RegexValidator(string name, string description, string failure, string pattern, RegexRequirement requirement) : base(name, description, failure)
         {
             _regexPattern = pattern;
-            _required = requirement;
+            _requirement = requirement;
         }
     }
 }

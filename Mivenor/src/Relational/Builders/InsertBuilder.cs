@@ -45,8 +45,7 @@ namespace Mivenor.Relational.Builders
 
                                                   if (variableKey != null)
                                                   {
-                                                      IQueryObject variable = Variable.Named(variableKey);
-                                                      value = variable;
+                                                      value = Variable.Named(variableKey);
 
                                                   }
                                                   else

@@ -199,7 +199,7 @@ namespace Mivenor.Relational.Builders
 
                 if (Map.Relationships != null)
                 {
-                    var groups =
+                    var linkTableJoins =
                         Map.Relationships.OfType<ManyToManyRelationship>()
                             .Where(r => !Instruction.AdditionalJoins.Values.Select(j => j.Name).Contains(r.Container.ContainerName))
                             .Select(r =>
@@ -214,7 +214,7 @@ namespace Mivenor.Relational.Builders
                                 }))));
                         });
 
-                    return adhoc.Concat(groups);
+                    return adhoc.Concat(linkTableJoins);
                 }
                 else return adhoc;
             }

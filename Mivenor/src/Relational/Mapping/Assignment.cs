@@ -110,7 +110,7 @@ namespace Mivenor.Relational.Mapping
         /// </summary>
         public XElement GetXElementRepresentation()
         {
-            XElement element = new XElement(
+            return new XElement(
                 "assignment",
                 new XAttribute("source", _source.Field),
                 new XAttribute("target", _target.Field),
@@ -118,8 +118,6 @@ namespace Mivenor.Relational.Mapping
                 new XAttribute("targetKey", _target.PrimaryKey),
                 new XAttribute("persistable", _persistable),
                 new XAttribute("nullable", _nullable));
-
-            return element;
         }
 
         /// <summary>

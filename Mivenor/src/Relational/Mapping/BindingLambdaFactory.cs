@@ -46,8 +46,6 @@ namespace Mivenor.Relational.Mapping
             // type; nothing here checks for a missing map.
             var map = MapIndex[source, targetType];
 
-            var targetConstant = Expression.Constant(map);
-
             var parameterExpression = Expression.Parameter(typeof(IRecord), "record");
 
             var memberBindings = new List<MemberBinding>();
@@ -67,9 +65,7 @@ namespace Mivenor.Relational.Mapping
             var bindMethodLambda = Expression.Lambda(typeof(Func<IRecord, T>), memberInitExpression, parameterExpression);
             // Compiling is costly and happens on every call; the delegate index exists but is
             // neither filled nor read here.
-            var lambda = (Func<IRecord, T>)bindMethodLambda.Compile();
-
-            return lambda;
+            return (Func<IRecord, T>)bindMethodLambda.Compile();
         }
 
         static PropertyInfo GetTargetPropertyInfo(Type target, IAssignment assignment)
@@ -141,8 +137,7 @@ namespace Mivenor.Relational.Mapping
 
             var childLambda = convert.Invoke(binderLambdaExpression, propertyType);
 
-            var propertyBindExpression = Reflector.GetPropertyBindExpression(targetType, property, childLambda);
-            return propertyBindExpression;
+            return Reflector.GetPropertyBindExpression(targetType, property, childLambda);
 
         }
 
@@ -211,16 +206,15 @@ namespace Mivenor.Relational.Mapping
         {
             var targetType = typeof(E);
 
-            // Despite the names, IList<T> gets a StatefulList and ICollection<T> gets a
-            // StatefulCollection; any other interface gets the lazy Select sequence, which rebinds
-            // on each enumeration.
-            var isReadOnly = targetType.Equals(typeof(IList<T>));
-            var isReadWrite = targetType.Equals(typeof(ICollection<T>));
-            var isStateful = isReadWrite || isReadOnly;
+            // IList<T> gets a StatefulList and ICollection<T> gets a StatefulCollection; any other
+            // interface gets the lazy Select sequence, which rebinds on each enumeration.
+            var isList = targetType.Equals(typeof(IList<T>));
+            var isCollection = targetType.Equals(typeof(ICollection<T>));
+            var isStateful = isCollection || isList;
 
             var transformed = records.Select(bindingLambda);
 
-            var result = isStateful ? (isReadWrite ?  (IEnumerable<T>)new StatefulCollection<T>(transformed): new StatefulList<T>(transformed)) : transformed;
+            var result = isStateful ? (isCollection ?  (IEnumerable<T>)new StatefulCollection<T>(transformed): new StatefulList<T>(transformed)) : transformed;
 
             // With zero records an empty sequence is returned, even for stateful targets.
             return (records.Count>0)?result:new List<T>().Select(t=>t);

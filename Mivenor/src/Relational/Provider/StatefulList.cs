@@ -191,10 +191,10 @@ namespace Mivenor.Relational.Provider
         {
             // Read the item before removing it, because the index no longer refers to it
             // afterwards.
-            T m = _internalList[index];
+            T item = _internalList[index];
             _internalList.RemoveAt(index);
-            InsertedSet.Remove(m);
-            DeletedSet.Add(m);
+            InsertedSet.Remove(item);
+            DeletedSet.Add(item);
         }
 
         #endregion

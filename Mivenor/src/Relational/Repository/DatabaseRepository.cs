@@ -95,8 +95,7 @@ namespace Mivenor.Relational.Repository
             var fetch = Fetch<T>(instructions);
 
             // if is ManyToMany relationship, return StatefulList, to allow client to persist relationship changes
-            var collection = isManyToMany ? (IList<T>)new StatefulList<T>(fetch) : fetch.ToList();
-            return (collection);
+            return isManyToMany ? (IList<T>)new StatefulList<T>(fetch) : fetch.ToList();
         }
 
         public override T GetInstance<T>(LoadInstruction<T> instructions)
@@ -165,7 +164,7 @@ namespace Mivenor.Relational.Repository
             // Every key becomes an equality test chained with And, e.g. keys {"A","B"} with ids
             // {1,2} give A = 1 AND B = 2.
             var idClause = new CriteriaClause(keys.Select(
-                k => Criterion.Column(k.Source.Field, k.Source.Entity).EqualTo(new Literal(keyValueLookup[k.Target.Field])).And()).Cast<IClause>().ToList());
+                k => Criterion.Column(k.Source.Field, k.Source.Entity).EqualTo(new Literal(keyValueLookup[k.Target.Field])).And()).ToList());
             instructions.Where(instructions.Criteria.Count > 0 ? idClause & instructions.Criteria : idClause);
             return GetInstance(instructions);
         }
@@ -229,14 +228,14 @@ namespace Mivenor.Relational.Repository
 
             // A one-to-many link is looked up from either side, so it may be declared on the
             // subject's map or on the target's.
-            var manyToOneRelationship = subjectMap.GetRelationshipForType<OneToManyRelationship>(targetType);
-            var inverse = manyToOneRelationship == null;
-            manyToOneRelationship = manyToOneRelationship ?? targetMap.GetRelationshipForType<OneToManyRelationship>(subjectType);
+            var oneToManyRelationship = subjectMap.GetRelationshipForType<OneToManyRelationship>(targetType);
+            var inverse = oneToManyRelationship == null;
+            oneToManyRelationship = oneToManyRelationship ?? targetMap.GetRelationshipForType<OneToManyRelationship>(subjectType);
 
             ManyToManyRelationship manyToManyRelationship = null;
             // Many-to-many is only tried when no one-to-many link exists, and only on the
             // subject's map.
-            if (manyToOneRelationship == null)
+            if (oneToManyRelationship == null)
             {
                 manyToManyRelationship = subjectMap.GetRelationshipForType<ManyToManyRelationship>(targetType);
                 // Set before knowing a many-to-many link was found; the check below throws when
@@ -244,7 +243,7 @@ namespace Mivenor.Relational.Repository
                 manyToMany = true;
             }
 
-            if (manyToOneRelationship == null && manyToManyRelationship == null)
+            if (oneToManyRelationship == null && manyToManyRelationship == null)
             {
                 throw new RepositoryException("No relationship has been defined between {0} and {1}", subjectType.FullName, targetType.FullName);
             }
@@ -252,7 +251,7 @@ namespace Mivenor.Relational.Repository
             if (manyToMany)
                 GetManyToManyFilter(subjectMap, targetMap, manyToManyRelationship, subject, instruction);
             else
-                GetOneToManyFilter(subjectMap, targetMap, manyToOneRelationship, subject, instruction, inverse);
+                GetOneToManyFilter(subjectMap, targetMap, oneToManyRelationship, subject, instruction, inverse);
 
             return manyToMany;
         }
@@ -267,23 +266,23 @@ namespace Mivenor.Relational.Repository
             // hold them in matching order and count.
             for (var index = 0; index < container.SubjectPairs.Count; index++)
             {
-                var subjectPairs = container.SubjectPairs[index];
-                var relativePairs = container.RelativePairs[index];
+                var subjectPair = container.SubjectPairs[index];
+                var relativePair = container.RelativePairs[index];
 
-                var valueMap = map.GetRoot();
-                var idValueMap = relativeMap.GetRoot();
+                var subjectRoot = map.GetRoot();
+                var relativeRoot = relativeMap.GetRoot();
 
-                var joinAssignment = relativeMap.GetAssignmentByTargetField(idValueMap.SourceName, relativePairs.Target);
-                var valueAssignment = map.GetAssignmentByTargetField(valueMap.SourceName, subjectPairs.Target);
+                var joinAssignment = relativeMap.GetAssignmentByTargetField(relativeRoot.SourceName, relativePair.Target);
+                var valueAssignment = map.GetAssignmentByTargetField(subjectRoot.SourceName, subjectPair.Target);
 
                 // Joins the link table to the target's table on the target key columns so the
                 // filter below can test link-table columns.
                 joinClauses.Add(Criterion.Column(joinAssignment.Source.Field, joinAssignment.Source.Entity).EqualTo(
-                        Column.Named(relativePairs.Source).OwnedBy(container.ContainerName)).And());
+                        Column.Named(relativePair.Source).OwnedBy(container.ContainerName)).And());
 
                 // The subject's current field value is read and embedded as a literal, so the
                 // filter reflects the subject at call time.
-                var clause = Criterion.Column(subjectPairs.Source, container.ContainerName)
+                var clause = Criterion.Column(subjectPair.Source, container.ContainerName)
                     .EqualTo(new Literal(subject.Read(valueAssignment.Target.Field))).And();
 
                 clauses.Add(clause);
@@ -305,9 +304,9 @@ namespace Mivenor.Relational.Repository
                 // FirstOrDefault means a constraint naming an unmapped field gives null and fails
                 // on the member access below.
                 var valueAssignment = subjectMap.GetAssignmentsByTargetField(inverse ? c.Value : c.Key).FirstOrDefault();
-                var idValueMap = relativeMap.GetAssignmentsByTargetField(inverse ? c.Key : c.Value).FirstOrDefault();
-                return Criterion.Column(idValueMap.Source.Field, idValueMap.Source.Entity).EqualTo(new Literal(subject.Read(valueAssignment.Target.Field))).And();
-            }).Cast<IClause>().ToList());
+                var relativeAssignment = relativeMap.GetAssignmentsByTargetField(inverse ? c.Key : c.Value).FirstOrDefault();
+                return Criterion.Column(relativeAssignment.Source.Field, relativeAssignment.Source.Entity).EqualTo(new Literal(subject.Read(valueAssignment.Target.Field))).And();
+            }).ToList());
 
             instruction.Where(instruction.Criteria.Count > 0 ? instruction.Criteria & constraintClause : constraintClause);
         }
@@ -329,7 +328,7 @@ namespace Mivenor.Relational.Repository
                 if (childTable != null)
                 {
                     var relativeMap = _mapIndex[_repositoryName, relationship.RelativeType];
-                    var constraints =
+                    var parentColumns =
                         relationship.Constraints.Select(constraint =>
                         {
                             var element = map.GetAssignmentsByTargetField(constraint.Key).FirstOrDefault();
@@ -338,7 +337,7 @@ namespace Mivenor.Relational.Repository
                             return parentTable.Columns[valueName];
                         }).ToArray();
 
-                    var relations = relationship.Constraints.Select(constraint =>
+                    var childColumns = relationship.Constraints.Select(constraint =>
                     {
                         var element = relativeMap.GetAssignmentsByTargetField(constraint.Value).FirstOrDefault();
                         var idName = string.Format("{0}.{1}", element.Source.Entity, element.Source.Field);
@@ -348,7 +347,7 @@ namespace Mivenor.Relational.Repository
 
                     // The relation is named after the relative type and created without
                     // constraints, so orphan child rows do not raise errors.
-                    set.Relations.Add(relativeEntityName, constraints, relations, false);
+                    set.Relations.Add(relativeEntityName, parentColumns, childColumns, false);
                 }
             });
 
@@ -363,7 +362,7 @@ namespace Mivenor.Relational.Repository
                 if (childTable != null)
                 {
                     var relativeMap = _mapIndex[_repositoryName, relationship.RelativeType];
-                    var valueConstraints =
+                    var parentColumns =
                         relationship.Container.SubjectPairs.Select(pair =>
                         {
                             var element = map.GetAssignmentsByTargetField(pair.Target).FirstOrDefault();
@@ -371,7 +370,7 @@ namespace Mivenor.Relational.Repository
                             return parentTable.Columns[valueName];
                         }).ToArray();
 
-                    var refValueConstraints =
+                    var childColumns =
                         relationship.Container.SubjectPairs.Select(pair =>
                         {
                             // Child-side columns are the joined link table's, named after the
@@ -380,7 +379,7 @@ namespace Mivenor.Relational.Repository
                             return childTable.Columns[valueName];
                         }).ToArray();
 
-                    set.Relations.Add(relativeEntityName, valueConstraints, refValueConstraints, false);
+                    set.Relations.Add(relativeEntityName, parentColumns, childColumns, false);
                 }
             });
         }
@@ -410,8 +409,7 @@ namespace Mivenor.Relational.Repository
                 var binder = new PersistableTypeBinder<T>(RepositoryMapIndex, set);
                 navigator.Accept(binder);
 
-                var instances = binder.Instances;
-                return (instances);
+                return binder.Instances;
             }
 
             // Else, return an empty enumerable result set.

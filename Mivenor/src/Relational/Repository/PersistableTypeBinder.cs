@@ -173,8 +173,8 @@ namespace Mivenor.Relational.Repository
                                     // Parent columns are named "Entity+suffix.Field", matching how
                                     // the table was named when this type was reached through a
                                     // property.
-                                    string childFieldName = String.Format("{0}.{1}", relatedAssignment.Source.Entity + suffix, relatedAssignment.Source.Field);
-                                    return set.Tables[parentType + suffix].Columns[childFieldName];
+                                    string parentFieldName = String.Format("{0}.{1}", relatedAssignment.Source.Entity + suffix, relatedAssignment.Source.Field);
+                                    return set.Tables[parentType + suffix].Columns[parentFieldName];
                                 };
 
                             DataTable parentTable = set.Tables[parentType + suffix];
@@ -235,8 +235,8 @@ namespace Mivenor.Relational.Repository
                                     IAssignment relatedAssignment = map
                                                                         .GetAssignmentsByTargetField(pair.Target)
                                                                         .FirstOrDefault();
-                                    string childFieldName = String.Format("{0}.{1}", relatedAssignment.Source.Entity + suffix, relatedAssignment.Source.Field);
-                                    return set.Tables[parentType + suffix].Columns[childFieldName];
+                                    string parentFieldName = String.Format("{0}.{1}", relatedAssignment.Source.Entity + suffix, relatedAssignment.Source.Field);
+                                    return set.Tables[parentType + suffix].Columns[parentFieldName];
                                 };
 
                             Func<RelationPair, DataColumn> getChildColumn =
@@ -277,17 +277,17 @@ namespace Mivenor.Relational.Repository
             return;
         }
 
-        protected Object GetChildPropertyValue(Type type, Type domainType, IRecord record, String property, List<Type> inheritenceStack)
+        protected Object GetChildPropertyValue(Type type, Type domainType, IRecord record, String property, List<Type> typeStack)
         {
             Type relativeType = Reflector.GetMemberType(type, property);
             // The relation name is tried first; if no rows come back, the "{property}to{type}"
             // form is tried next.
-            String relatedRecordFieldName = String.Format("{0}to{1}in{2}", type.Name, domainType.Name, property);
-            List<IRecord> relatedRecords = record.GetRelatedRecords(relatedRecordFieldName);            
+            String relationName = String.Format("{0}to{1}in{2}", type.Name, domainType.Name, property);
+            List<IRecord> relatedRecords = record.GetRelatedRecords(relationName);            
             if (relatedRecords.Count == 0)
             {
-                relatedRecordFieldName = String.Format("{0}to{1}", property, type.Name);
-                relatedRecords = record.GetRelatedRecords(relatedRecordFieldName);                
+                relationName = String.Format("{0}to{1}", property, type.Name);
+                relatedRecords = record.GetRelatedRecords(relationName);                
             }
 
             if (relatedRecords != null && relatedRecords.Count > 0)
@@ -303,8 +303,8 @@ namespace Mivenor.Relational.Repository
                 // The stack holds the types on the path from the root to this instance; a type on it
                 // is not descended into again, which stops infinite recursion on cycles. The tuples
                 // are re-evaluated lazily, but the dictionary lookup returns the same instances each time.
-                if (!inheritenceStack.Contains(domainType))
-                    tuples.ForEach(i => PopulateChildProperties(i.Value2, domainType, i.Value1, inheritenceStack));
+                if (!typeStack.Contains(domainType))
+                    tuples.ForEach(i => PopulateChildProperties(i.Value2, domainType, i.Value1, typeStack));
 
                 // A single-valued property gets the first related instance. A collection property
                 // gets a lazy sequence of instances, not a materialised list.
@@ -329,12 +329,12 @@ namespace Mivenor.Relational.Repository
         /// The mapped type, not the runtime one, names the relations and the map, so a type picked
         /// by a discriminator gets its children too.
         /// </summary>
-        protected Object PopulateChildProperties(Object instance, Type type, IRecord record, List<Type> inheritenceStack)
+        protected Object PopulateChildProperties(Object instance, Type type, IRecord record, List<Type> typeStack)
         {
-            inheritenceStack.Add(type);
+            typeStack.Add(type);
             var relatives = QueryBuilderHelper.GetRelatives(this.RepositoryMapIndex, type);
-            relatives.ForEach(p => _dynamicAccessor.Write(instance, p.RelativeProperty, GetChildPropertyValue(type, p.RelativeType, record, p.RelativeProperty, inheritenceStack)));
-            inheritenceStack.RemoveAt(inheritenceStack.Count - 1);
+            relatives.ForEach(p => _dynamicAccessor.Write(instance, p.RelativeProperty, GetChildPropertyValue(type, p.RelativeType, record, p.RelativeProperty, typeStack)));
+            typeStack.RemoveAt(typeStack.Count - 1);
             // Returns the binder itself, not the instance.
             return this;
         }

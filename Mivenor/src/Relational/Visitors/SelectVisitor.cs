@@ -72,7 +72,7 @@ namespace Mivenor.Relational.Visitors
                 if (link != null) children.Table.Join(Table.InnerJoin(link.ContainerName).On(new CriteriaClause(link.RelativePairs.Select(p =>
                 {
                     var childKey = relativeMap.GetAssignmentsByTargetField(p.Target).First().Source;
-                    return (IClause)Criterion.Column(childKey.Field, childKey.Entity).EqualTo(Column.Named(p.Source).OwnedBy(link.ContainerName)).And();
+                    return Criterion.Column(childKey.Field, childKey.Entity).EqualTo(Column.Named(p.Source).OwnedBy(link.ContainerName)).And();
                 }).ToList())));
                 if (childInstruction.Criteria.Count > 0) children.Qualifiers.Add(new Where(childInstruction.Criteria));
                 parent.Constraints.Add(Criterion.Column(key.Source.Field, key.Source.Entity).In(children));

@@ -166,9 +166,7 @@ namespace Mivenor.Relational.Mapping.Index
 					{
 						using (Stream stream = new FileStream(CachePath, FileMode.Open))
 						{
-							var mapIndex = (IMapIndex)bf.Deserialize(stream);
-
-							return mapIndex;
+							return (IMapIndex)bf.Deserialize(stream);
 						}
 					}
 					// A file that cannot be read back, such as a truncated one or one holding a type

@@ -22,8 +22,8 @@ namespace Mivenor.Relational.Mapping.Interface{
         /// returns the default type, Object.
         /// </summary>
         public Type GetAppropriateType(Record.IRecord record) {
-            var type = this._predicates.FirstOrDefault(p => p.Value1(record));
-            return type == null ? this._defaultType : type.Value2;
+            var match = this._predicates.FirstOrDefault(p => p.Value1(record));
+            return match == null ? this._defaultType : match.Value2;
         }
     }
 }
